@@ -1,0 +1,9 @@
+using AlreNor.Services.MetaGame.CrossPromotion;
+using UnityEngine;
+
+namespace AlreNor.Hub
+{
+    class CrossPromotion
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+
+namespace AlreNor.Services.DevTools.Event
+{
+    public class ComponentListenerRef : MonoBehaviour, IListenerRef
+    {
+        private ListenerRef _listenerRef;
+        public System.Action OnDisposeMethod;
+
+        public ComponentListenerRef()
+        {
+            _listenerRef = new ListenerRef();
+        }
+
+        public void Dispose()
+        {
+            _listenerRef.Dispose();
+        }
+
+        public bool IsDisposed()
+        {
+            return _listenerRef.IsDisposed();
+        }
+
+        public void Dispose(bool disposing)
+        {
+            _listenerRef.Dispose(disposing);
+        }
+
+        public void OnDispose()
+        {
+            if (OnDisposeMethod != null) OnDisposeMethod();
+        }
+
+        private void OnDestroy()
+        {
+            Dispose();
+        }
+    }
+}

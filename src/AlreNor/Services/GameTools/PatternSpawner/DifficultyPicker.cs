@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using AlreNor.Tools.Extensions;
+using RSG;
+using UnityEngine;
+
+namespace AlreNor.Services.GameTools.PatternSpawner {
+    [Serializable]
+    public class DifficultyPicker : IPatternPicker {
+        [SerializeField]
+        internal Transform OldEnd = null;
+        [SerializeField]
+        internal List<PatternControllerLevelList> Difficulties;
+        [SerializeField]
+        internal DebugPatternSelection DebugPattern;
+
+        public IPromise<PatternController> GetRandomPattern(Dictionary<string, object> parameters,
+            PatternController last = null)
+    {
+            if (!DebugPattern.IsActive &&
+                !parameters.ContainsKey(PatternSpawnerManager.DIFFICULTY_KEY)) {
+                return Promise<PatternController>.Rejected(
+                    new SystemException("No " + PatternSpawnerManager.DIFFICULTY_KEY + " key founded."));
+            }
+            var difficultyIndex = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            PatternControllerLevelList difficultyLevel = null;
+            foreach (var level in Difficulties) {
+                if (level.Tag == difficultyIndex) {
+                    difficultyLevel = level;
+                }
+            }
+
+            var lastExitPosition =
+                (last == null) ? (HeightPosition) 7 : last.exitPositions;
+
+            var newEntryPosition = (HeightPosition) 0;
+
+            var indexes = new List<int>();
+            for (int i = 0; i < difficultyLevel.nbPatterns; i++) {
+                indexes.Add(i);
+            }
+            indexes.Shuffle();
+            var j = 0;
+            do {
+                if (parameters.ContainsKey(PatternSpawnerManager.INDEX_KEY)) {
+                    parameters.Remove(PatternSpawnerManager.INDEX_KEY);
+                }
+
+                var index = indexes[j];
+
+                parameters.Add(PatternSpawnerManager.INDEX_KEY, index);
+
+                var test = difficultyLevel.GetSpecificPattern(index);
+                newEntryPosition = test.entryPositions;
+                j++;
+            } while (!newEntryPosition.matches(lastExitPosition) && j < indexes.Count);
+
+            return GetSpecificPattern(parameters);
+        }
+
+        public IPromise<PatternController> GetSpecificPattern(Dictionary<string, object> parameters) {
+            if (!DebugPattern.IsActive) {
+                if (!parameters.ContainsKey(PatternSpawnerManager.DIFFICULTY_KEY)) {
+                    return Promise<PatternController>.Rejected(
+                        new SystemException("No " + PatternSpawnerManager.DIFFICULTY_KEY + " key founded."));
+                }
+                if (!parameters.ContainsKey(PatternSpawnerManager.INDEX_KEY)) {
+                    return Promise<PatternController>.Rejected(
+                        new SystemException("No " + PatternSpawnerManager.INDEX_KEY + " key founded."));
+                }
+            }
+            var difficultyIndex = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            var patternIndex = (int) parameters[PatternSpawnerManager.INDEX_KEY];
+            if (DebugPattern.IsActive) {
+                difficultyIndex = DebugPattern.DifficultyTag;
+                patternIndex = DebugPattern.PatternIndex;
+            }
+
+            PatternController pattern = null;
+            foreach (var typeLevel in Difficulties) {
+                if (typeLevel.Tag == difficultyIndex) {
+                    var nb = 0;
+                    do {
+                        pattern = typeLevel.GetSpecificPattern(patternIndex);
+                        if (pattern != null) {
+                            pattern = pattern.CheckBeforeSpawn();
+                        }
+                        nb++;
+                    }
+                    while (pattern == null && nb < 10);
+                    if (pattern == null) {
+                        return Promise<PatternController>.Rejected(
+                            new SystemException("No Pattern founded for difficulty : " + difficultyIndex +
+                                                " or index : " + patternIndex));
+                    }
+                    pattern.Spawn();
+                    pattern.transform.position = (OldEnd != null) ? OldEnd.position : Vector3.zero;
+                    OldEnd = pattern.GetEndPoint();
+                    return Promise<PatternController>.Resolved(pattern);
+                }
+            }
+            return Promise<PatternController>.Rejected(
+                new SystemException("No difficulty level founded for difficulty : " + difficultyIndex));
+        }
+    }
+}

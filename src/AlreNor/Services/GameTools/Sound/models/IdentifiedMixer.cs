@@ -1,0 +1,15 @@
+using UnityEngine.Audio;
+
+namespace AlreNor.Services.GameTools.Sound.models {
+    
+    [System.Serializable]
+    public class IdentifiedMixer {
+        public string ID;
+        public AudioMixerGroup Mixer;
+
+        public IdentifiedMixer(AudioMixerGroup mixer, string id) {
+            Mixer = mixer;
+            ID = id;
+        }
+    }
+}

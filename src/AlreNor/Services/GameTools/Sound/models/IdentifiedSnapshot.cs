@@ -1,0 +1,15 @@
+using UnityEngine.Audio;
+
+namespace AlreNor.Services.GameTools.Sound.models {
+    
+    [System.Serializable]
+    public class IdentifiedSnapshot {
+        public string ID;
+        public AudioMixerSnapshot Snapshot;
+
+        public IdentifiedSnapshot(AudioMixerSnapshot snapshot, string id) {
+            Snapshot = snapshot;
+            ID = id;
+        }
+    }
+}

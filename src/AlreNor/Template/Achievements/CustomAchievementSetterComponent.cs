@@ -1,0 +1,35 @@
+using AlreNor.Services.MetaGame.Achievements;
+using AlreNor.Services.MetaGame.Achievements.Model;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace AlreNor.Template.Achievements
+{
+    public class CustomAchievementSetterComponent : MonoBehaviour
+    {
+        public Text Name;
+        public InputField ValueField;
+        public Button SetButton;
+
+        private Achievement _achievement;
+        private void Start()
+        {
+            SetButton.onClick.AddListener(() =>
+            {
+                var value = int.Parse(ValueField.text);
+                AchievementsController.SetUserValue(_achievement.Id, value).Then((gotReward) =>
+                {
+                    Debug.Log("Got reward : "+gotReward);
+                });
+            });
+        }
+
+        public void Init(Achievement achievement)
+        {
+            _achievement = achievement;
+            Name.text = _achievement.Name;
+        }
+        
+    }
+
+}

@@ -1,0 +1,96 @@
+using System;
+using RSG;
+using UnityEngine;
+using AlreNor.Tools.Unity;
+
+namespace AlreNor.Tools.Extensions
+{ 
+	public static class PromiseExtensions
+	{
+
+	public static Promise<T> ThenInMainThread<T>(this IPromise<T> promise, Action<T> func)
+		{
+			Promise<T> prm = new Promise<T>();
+			promise.Then(v => 
+				{
+					MainThreadExecutor.ExecuteInUpdate(() =>
+					{
+						func(v);
+						prm.Resolve(v);
+					});
+				})
+				.Catch(err => 
+				{
+					prm.Reject(err);
+				})
+				.Done();
+			return prm;
+		}
+
+		public static Promise<T2> ThenInMainThread<T1, T2>(this IPromise<T1> promise, Func<T1, IPromise<T2>> func)
+		{
+			Promise<T2> prm = new Promise<T2>();
+			promise.Then(v => 
+				{
+					MainThreadExecutor.ExecuteInUpdate(()=> 
+					{
+						func(v).Then(r=> 
+						{
+							prm.Resolve(r);
+						})
+						.Catch(err => 
+						{
+							prm.Reject(err);
+						});
+					});
+				});
+			return prm;
+		}
+
+		public static Promise<T2> ThenInMainThread<T2>(this IPromise promise, Func<IPromise<T2>> func)
+		{
+			Promise<T2> prm = new Promise<T2>();
+			promise.Then(() => 
+				{
+					MainThreadExecutor.ExecuteInUpdate(()=> 
+					{
+						func().Then(r=> 
+						{
+							prm.Resolve(r);
+						})
+						.Catch(err => 
+						{
+							prm.Reject(err);
+						});
+					});
+				});
+			return prm;
+		}
+
+		public static Promise<T> CatchInMainThread<T>(this IPromise<T> promise, Action<Exception> func)
+		{
+			Promise<T> prm = new Promise<T>();
+			promise.Then(u => 
+				{
+					prm.Resolve(u);
+				})
+				.Catch(err => 
+				{
+					MainThreadExecutor.ExecuteInLateUpdate(() => 
+						{
+							func(err);
+							prm.Reject(err);
+						});
+				}).Done();
+			return prm;
+		}
+
+		public static IPromise<T> FinallyInMainThread<T>(this IPromise<T> promise, Action func)
+		{
+			return promise.Finally(() => 
+				{
+					MainThreadExecutor.ExecuteInUpdate(func);
+				});
+		}
+	}
+}

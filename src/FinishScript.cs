@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class FinishScript : MonoBehaviour {
+
+    void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class InitVideoPlayer : MonoBehaviour
+{
+
+    public void NextScene()
+    {
+        SceneManager.LoadScene("CrossPromoMediasPrefabScene");
+    }
+}

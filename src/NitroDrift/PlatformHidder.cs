@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace NitroDrift
+{
+    public class PlatformHidder : MonoBehaviour
+    {
+        public bool showOnIOS;
+        public bool showOnAndroid;
+        public bool showOnWebGL;
+
+        public void Awake()
+        {
+            perform(showOnAndroid);
+        }
+
+        void perform(bool b)
+        {
+            if (!b)
+            {
+                Destroy(gameObject);
+            }
+        }
+
+    }
+}
