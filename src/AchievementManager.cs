@@ -1,5 +1,4 @@
 using UnityEngine;
-using AlreNor.Services.GameTools.Conf.Features;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.Achievements.Model;
 using RSG;

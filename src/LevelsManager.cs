@@ -8,7 +8,6 @@ using System;
 using DigitalRuby.Tween;
 using UnityEngine.UI;
 using DG.Tweening;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Services.GameTools.PatternSpawner;
 using Com.LuisPedroFonseca.ProCamera2D;
 

@@ -2,7 +2,6 @@ using DG.Tweening;
 using AlreNor.Libs;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Tools.Extensions;
 using System.Collections.Generic;

@@ -78,12 +78,12 @@ namespace AlreNor
 
                             return Promise<JSONObjectClass>.Rejected(error);
                         })
-                        .Then( authRes => Account.ReloadMyself() )
+                        .Then( authRes => Account.ReloadMyself(true) )
                         .Then( selfUser =>
                         {
                             // A failed flush is logged and resolves false, so queued requests
                             // never block sign-in.
-                            return DataLoader.FlushRequestsPool()
+                            return DataLoader.FlushRequestsPool(true)
                                 .Catch(error =>
                                 {
                                     UnityEngine.Debug.Log("Failed to flush the requests queue");
@@ -92,7 +92,7 @@ namespace AlreNor
                                     return Promise<bool>.Resolved(false);
                                 });
                         })
-                        .Then((didFlush) => DailyRewardController.Get().Catch(error => Promise<List<DailyRewardProduct>>.Resolved(null)))
+                        .Then((didFlush) => DailyRewardController.Get(false, false).Catch(error => Promise<List<DailyRewardProduct>>.Resolved(null)))
                         .Then(dailyRewardProducts => Promise<LoginResponse>.Resolved(LoginResponse.ValidResponse));
 
             }

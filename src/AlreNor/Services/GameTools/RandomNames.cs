@@ -5,6 +5,7 @@ using AlreNor.Services.DevTools;
 using AlreNor.Tools.Extensions;
 using RSG;
 using UnityEngine;
+using Cache = AlreNor.Services.DevTools.Cache;
 
 namespace AlreNor.Services.GameTools {
     public static class RandomNames {

@@ -11,6 +11,8 @@ namespace AlreNor.Services.GamingCloud
 {
     public class Application : JSONBasedClass
     {
+        public const string DATA_NAME = "application";
+
         public Application() 
         {
             this.VersionNumber = global::UnityEngine.Application.version;

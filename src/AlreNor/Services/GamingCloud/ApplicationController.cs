@@ -124,7 +124,7 @@ namespace AlreNor.Services.GamingCloud
                 {
                     Application.Init(data);
                     Application.UpdateUnitySetting();
-                    return DataLoader.GetOne<Application>("/admin/application/update", Application.DATA_NAME, Application.ToJSON(), postData: true, isAdmin: true, file: file);
+                    return DataLoader.GetOne<Application>("/admin/application/update", Application.DATA_NAME, Application.ToJSON(), adminUse: true, file: file);
                 })
                 .Then((Application app) =>
                 {

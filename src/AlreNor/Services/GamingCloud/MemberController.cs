@@ -84,7 +84,7 @@ namespace AlreNor.Services.GamingCloud
 
         public static RSG.IPromise<Dictionary<string, Organization>> GetApplications()
         {
-            return DataLoader.GetMap<Organization>("/admin/member/get/applications", "memberships", null, "MEMBER_APPLICATIONS");
+            return DataLoader.GetMap<Organization>("/admin/member/get/applications", "memberships", null, "MEMBER_APPLICATIONS", adminUse: true);
         }
     }
 

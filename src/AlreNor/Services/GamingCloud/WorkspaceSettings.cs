@@ -144,12 +144,18 @@ namespace AlreNor.Services.GamingCloud
 
         public static ENVIRONMENT GetEnvironment()
         {   
+#if MJ_LOCAL
+            return ENVIRONMENT.LOCAL;
+#elif MJ_STAGE
+            return ENVIRONMENT.STAGE;
+#else
             return ENVIRONMENT.PRODUCTION;
+#endif
         }
 
         public string GetUrl(ENVIRONMENT? environment = null)
         {   
-            bool isHttps = Application.platform != RuntimePlatform.OSXEditor;
+            bool isHttps = UnityEngine.Application.platform != RuntimePlatform.OSXEditor;
             string url = isHttps ? "https://" : "http://";
 
             if (!environment.HasValue)

@@ -46,7 +46,7 @@ namespace AlreNor.Services.MetaGame
         {
             Promise<LoginResponse> promise = new Promise<LoginResponse>();
 
-            RequestHandler.Post("/user/create/anonymous", parameters, callPublicGateway: false).ThenInMainThread(delegate (APIResponse js) {
+            RequestHandler.Post("/user/create/anonymous", parameters, needSDKInitialized: false).ThenInMainThread(delegate (APIResponse js) {
                 js.Data.Add("isAnonymous", true);
                 Session.Instance.Init(js.Data);
                 promise.Resolve(new LoginResponse(js));
@@ -72,7 +72,7 @@ namespace AlreNor.Services.MetaGame
             JSONObject parameters = new JSONObject();
             parameters.Add("mail", mail);
             parameters.Add("password", password);
-            RequestHandler.Post("/user/login", parameters, callPublicGateway: false).ThenInMainThread(delegate (APIResponse js) {
+            RequestHandler.Post("/user/login", parameters, needSDKInitialized: false).ThenInMainThread(delegate (APIResponse js) {
                 Session.Instance.Init(js.Data);
                 prm.Resolve(new LoginResponse(js));
             }).Catch(delegate (System.Exception err) {
@@ -160,7 +160,7 @@ namespace AlreNor.Services.MetaGame
             if (!Session.Instance.IsOpen)
                 return Promise<JSONObjectClass>.Rejected(new AlreNorError(ERROR_STATUS.NOT_LOGGED_IN, "You are not logged in."));
 
-            return DataLoader.GetOne<JSONObjectClass>("/user/auth");
+            return DataLoader.GetOne<JSONObjectClass>("/user/auth", null, needSDKInitialized: false);
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace AlreNor.Services.MetaGame
         {
             JSONObject parameters = new JSONObject();
             parameters.Add("mail", mail);
-            return RequestHandler.Post("user/forgot/password", parameters);
+            return RequestHandler.Post("/user/forgot/password", parameters);
         }
 
         public static IPromise<bool> CheckSlugAvailable(string slug)

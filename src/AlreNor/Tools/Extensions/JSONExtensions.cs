@@ -58,6 +58,24 @@ namespace AlreNor.Tools.Extensions
             };
         }
 
+        public static JSON ConvertToJSON<T>(this Dictionary<string, T> dictionary) where T : JSONNode {
+            JSON json = new JSON();
+            foreach (var pair in dictionary) json.Add(pair.Key, pair.Value);
+            return json;
+        }
+
+        public static JSON ConvertToJSON<T>(this Dictionary<string, List<T>> dictionary) where T : JSONNode {
+            JSON json = new JSON();
+            foreach (var pair in dictionary) json.Add(pair.Key, pair.Value.SetIntoJSONArray());
+            return json;
+        }
+
+        public static JSON ConvertToJSON(this Dictionary<string, string> dictionary) {
+            JSON json = new JSON();
+            foreach (var pair in dictionary) json.Add(pair.Key, pair.Value);
+            return json;
+        }
+
         public static Texture2D ConvertToTexture2D(this JSON json) {
             int width = json["width"].AsInt;
             int height = json["height"].AsInt;

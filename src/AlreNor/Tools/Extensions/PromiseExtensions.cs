@@ -43,6 +43,10 @@ namespace AlreNor.Tools.Extensions
 							prm.Reject(err);
 						});
 					});
+				})
+				.Catch(err => 
+				{
+					prm.Reject(err);
 				});
 			return prm;
 		}
@@ -63,6 +67,10 @@ namespace AlreNor.Tools.Extensions
 							prm.Reject(err);
 						});
 					});
+				})
+				.Catch(err => 
+				{
+					prm.Reject(err);
 				});
 			return prm;
 		}

@@ -103,6 +103,12 @@ namespace AlreNor.Tools.Extensions
                 action.Invoke(child);
             }
         }
+
+        public static System.Collections.Generic.IEnumerable<GameObject> GetChildren(this GameObject go) {
+            var children = new System.Collections.Generic.List<GameObject>();
+            foreach (Transform child in go.transform) children.Add(child.gameObject);
+            return children;
+        }
         
         public static void SetScaleX(this GameObject go, float scaleX)
         {

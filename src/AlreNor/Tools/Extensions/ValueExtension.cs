@@ -117,6 +117,10 @@ namespace AlreNor.Tools.Extensions
 			return v;
 		}
 		
+		public static System.Array GetEnumValues(this System.Enum value) {
+			return System.Enum.GetValues(value.GetType());
+		}
+
 		/*
 		 * STRING VALUE EXTENSIONS
 		 */
@@ -132,6 +136,10 @@ namespace AlreNor.Tools.Extensions
 		/*
 		 * BYTE[] VALUE EXTENSIONS
 		 */
+
+		public static byte[] GetBytes(this Texture2D texture) {
+			return texture.EncodeToPNG();
+		}
 
 		public static Texture2D ToTexture2D(this byte[] array, int width, int height) {
 			Texture2D tex = new Texture2D(width, height);

@@ -96,6 +96,11 @@ namespace AlreNor.Tools.Unity
 
         public static void WriteFile(string path, string content, WorkspaceSettings.ENVIRONMENT? environment = null)
         {
+            path = GetStreamingAssetPath(path, environment);
+            string filePath = UnityEngine.Application.streamingAssetsPath + "/" + path;
+
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            File.WriteAllText(filePath, content);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using AlreNor.Services.GamingCloud;
 using AlreNor.Tools.Extensions;
 using AlreNor.Tools.Unity;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 namespace AlreNor.Services.DevTools.Cache
 {

@@ -89,7 +89,7 @@ namespace AlreNor.Services.DevTools.Language
         {
             if (route == null) return Promise<bool>.Resolved(false);
 
-            return WebRequest.PostRequest(route)
+            return WebRequest.PostRequest(route, null)
                 .Then(jsnode =>
                 {
                     APIResponse response = new APIResponse(jsnode.AsObject);

@@ -9,6 +9,7 @@ using AlreNor.Tools.NET;
 using RSG;
 using UnityEngine;
 using WebRequest = AlreNor.Tools.NET.WebRequest;
+using Application = AlreNor.Services.GamingCloud.Application;
 
 namespace AlreNor.Services.DevTools.Request
 {

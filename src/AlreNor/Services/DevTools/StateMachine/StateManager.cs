@@ -98,7 +98,7 @@ namespace AlreNor.Services.DevTools.StateMachine
 
         public string[] GetDataKeys()
         {
-            string[] result = new string[0];
+            List<string> result = new List<string>();
             string debugStr = "DataKeys : ";
             foreach (string dataKey in _sharedData.Keys)
             {
@@ -106,7 +106,7 @@ namespace AlreNor.Services.DevTools.StateMachine
                 result.Add(dataKey);
             }
             Debug.Log(debugStr);
-            return result;
+            return result.ToArray();
         }
     }
 }

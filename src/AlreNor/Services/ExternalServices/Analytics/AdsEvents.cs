@@ -1,66 +1,67 @@
 /*
  * Builds ad lifecycle events (print, shown, request, fail, no fill) for interstitial and rewarded
- * ads, all through the AdsEvent helper. The per-type wrappers only fix the AD_TYPE and then pass
+ * ads, all through the AdsEvent helper. The per-type wrappers only fix the ADS_TYPE and then pass
  * to the generic method for that stage. AdsEvent builds a key of the form stage name, ad type,
  * then an optional colon and location, and always sends a non-null parameter dictionary.
  */
 using System.Collections.Generic;
+using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Tools.Extensions;
 
 namespace AlreNor.Services.ExternalServices.Analytics
 {
-    public static class AdsEvents
+    public static partial class AnalyticsCenter
     {
         #region INTERSTITIAL
         public static void SendInterstitialPrint(string location = null, Dictionary<string, object> parameters = null)
         {
-            PrintAds(AD_TYPE.Interstitial, location, parameters);
+            PrintAds(AdsCenter.ADS_TYPE.Interstitial, location, parameters);
         }
 
         public static void SendRewardedPrint(string location = null, Dictionary<string, object> parameters = null)
         {
-            PrintAds(AD_TYPE.Rewarded, location, parameters);
+            PrintAds(AdsCenter.ADS_TYPE.Rewarded, location, parameters);
         }
 
-        public static void PrintAds(AD_TYPE type, string location = null, Dictionary<string, object> parameters = null)
+        public static void PrintAds(AdsCenter.ADS_TYPE type, string location = null, Dictionary<string, object> parameters = null)
         {
             AdsEvent("print", type, location, parameters);
         }
 
         public static void SendInterstitialShown(string location = null, Dictionary<string, object> parameters = null)
         {
-            AdsShown(AD_TYPE.Interstitial, location, parameters);
+            AdsShown(AdsCenter.ADS_TYPE.Interstitial, location, parameters);
         }
 
         public static void SendRewardedShown(string location = null, Dictionary<string, object> parameters = null)
         {
-            AdsShown(AD_TYPE.Rewarded, location, parameters);
+            AdsShown(AdsCenter.ADS_TYPE.Rewarded, location, parameters);
         }
 
-        public static void AdsShown(AD_TYPE type, string location = null, Dictionary<string, object> parameters = null)
+        public static void AdsShown(AdsCenter.ADS_TYPE type, string location = null, Dictionary<string, object> parameters = null)
         {
             AdsEvent("shown", type, location, parameters);
         }
         #endregion
         #region REQUESTS
-        public static void InterstitialRequestAds(Dictionary<string, object> parameters = null)
+        public static void InterstitialRequestAds(Dictionary<string, object> parameters = null, PROVIDERS providers = PROVIDERS.ALL)
         {
-            RequestAds(AD_TYPE.Interstitial, parameters);
+            RequestAds(AdsCenter.ADS_TYPE.Interstitial, parameters, providers);
         }
 
-        public static void RewardedRequestAds(Dictionary<string, object> parameters = null)
+        public static void RewardedRequestAds(Dictionary<string, object> parameters = null, PROVIDERS providers = PROVIDERS.ALL)
         {
-            RequestAds(AD_TYPE.Rewarded, parameters);
+            RequestAds(AdsCenter.ADS_TYPE.Rewarded, parameters, providers);
         }
 
-        public static void RequestAds(AD_TYPE type, Dictionary<string, object> parameters = null)
+        public static void RequestAds(AdsCenter.ADS_TYPE type, Dictionary<string, object> parameters = null, PROVIDERS providers = PROVIDERS.ALL)
         {
             // Requests carry no location, so the key is only "request Interstitial" or "request
             // Rewarded".
-            AdsEvent("request", type, null, parameters);
+            AdsEvent("request", type, null, parameters, providers);
         }
 
-        public static void InterstitialAdsRequestFailed(string errorMessage, Dictionary<string, object> parameters = null)
+        public static void InterstitialAdsRequestFailed(string errorMessage, PROVIDERS providers = PROVIDERS.ALL, Dictionary<string, object> parameters = null)
         {
             if (parameters == null)
             {
@@ -70,10 +71,10 @@ namespace AlreNor.Services.ExternalServices.Analytics
             // caller already put an "Error" entry in it.
             parameters.Add("Error", errorMessage);
 
-            AdsRequestFailed(AD_TYPE.Interstitial, parameters);
+            AdsRequestFailed(AdsCenter.ADS_TYPE.Interstitial, parameters, providers);
         }
 
-        public static void RewardedAdsRequestFailed(string errorMessage, Dictionary<string, object> parameters = null)
+        public static void RewardedAdsRequestFailed(string errorMessage, PROVIDERS providers = PROVIDERS.ALL, Dictionary<string, object> parameters = null)
         {
             if (parameters == null)
             {
@@ -83,36 +84,36 @@ namespace AlreNor.Services.ExternalServices.Analytics
             // entry and must not already hold one.
             parameters.Add("Error", errorMessage);
 
-            AdsRequestFailed(AD_TYPE.Rewarded, parameters);
+            AdsRequestFailed(AdsCenter.ADS_TYPE.Rewarded, parameters, providers);
         }
 
-        public static void AdsRequestFailed(AD_TYPE type, Dictionary<string, object> parameters = null)
+        public static void AdsRequestFailed(AdsCenter.ADS_TYPE type, Dictionary<string, object> parameters = null, PROVIDERS providers = PROVIDERS.ALL)
         {
-            AdsEvent("fail", type, null, parameters);
+            AdsEvent("fail", type, null, parameters, providers);
         }
         #endregion
         #region NO FILL
         public static void NoFillInterstitialAds(Dictionary<string, object> parameters = null)
         {
-            NoFillAdsRequest(AD_TYPE.Interstitial, parameters);
+            NoFillAdsRequest(AdsCenter.ADS_TYPE.Interstitial, parameters);
         }
 
         public static void NoFillRewardedAds(Dictionary<string, object> parameters = null)
         {
-            NoFillAdsRequest(AD_TYPE.Rewarded, parameters);
+            NoFillAdsRequest(AdsCenter.ADS_TYPE.Rewarded, parameters);
         }
 
-        public static void NoFillAdsRequest(AD_TYPE type, Dictionary<string, object> parameters = null)
+        public static void NoFillAdsRequest(AdsCenter.ADS_TYPE type, Dictionary<string, object> parameters = null)
         {
             AdsEvent("no fill", type, null, parameters);
         }
         #endregion
         #region HELPERS
         /// <summary>
-        /// Example: baseKey "shown", AD_TYPE.Rewarded and location "shop" give "shown
+        /// Example: baseKey "shown", ADS_TYPE.Rewarded and location "shop" give "shown
         /// Rewarded:shop"; with no location the key is "shown Rewarded".
         /// </summary>
-        private static void AdsEvent(string baseKey, AD_TYPE type, string location = null, Dictionary<string, object> parameters = null)
+        private static void AdsEvent(string baseKey, AdsCenter.ADS_TYPE type, string location = null, Dictionary<string, object> parameters = null, PROVIDERS providers = PROVIDERS.ALL)
         {
             string key = baseKey + " ";
             // A fresh dictionary is sent even when the caller passes none, so providers always get
@@ -131,7 +132,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
             {
                 eventParameters.Add(parameters);
             }
-            AnalyticsCenter.SendEvent(key, eventParameters);
+            AnalyticsCenter.SendEvent(key, eventParameters, providers);
         }
         #endregion
     }

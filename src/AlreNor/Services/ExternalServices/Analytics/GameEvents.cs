@@ -45,11 +45,6 @@ namespace AlreNor.Services.ExternalServices.Analytics
 
         private static string EVENTS_CACHEKEY = "EVENTS_CACHEKEY";
 
-        private static string START_GAME = "START_GAME";
-        private static string END_GAME = "END_GAME";
-        private static string EARNED_RESOURCES = "EARNED_RESOURCES";
-        private static string SPENT_RESOURCES = "SPENT_RESOURCES";
-
         public static void StartGame(GAME_TYPE gameType, int stage = -1, string skinName = null)
         {
             // unscaledTime ignores Time.timeScale, so time spent paused through timeScale still
@@ -62,7 +57,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
 
             if (gameType == GAME_TYPE.STAGE)
             {
-                AnalyticsCenter.SendEvent(START_GAME, new Dictionary<string, object>()
+                AnalyticsCenter.SendEvent(CommonEventName.StartGame, new Dictionary<string, object>()
                 {
                     { "progression01", stage }
                 });
@@ -81,7 +76,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
             };
             if (gameType == GAME_TYPE.STAGE)
             {
-                AnalyticsCenter.SendEvent(END_GAME, new Dictionary<string, object>()
+                AnalyticsCenter.SendEvent(CommonEventName.EndGame, new Dictionary<string, object>()
                 {
                     { "progression01", stage },
                     { "status", status == COMPLETION_STATUS.FAIL ? "fail" : "success"},
@@ -166,7 +161,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
                { "itemType", itemType },
                { "itemId", itemId}
             };
-            AnalyticsCenter.SendEvent(EARNED_RESOURCES, param);
+            AnalyticsCenter.SendEvent(CommonEventName.EarnedResources, param);
         }
 
         public static void ResourcesSpent(string name, float amount, string itemType, string itemId)
@@ -178,7 +173,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
                { "itemType", itemType },
                { "itemId", itemId}
             };
-            AnalyticsCenter.SendEvent(SPENT_RESOURCES, param);
+            AnalyticsCenter.SendEvent(CommonEventName.SpentResources, param);
         }
 
         public static void StartRewarded()

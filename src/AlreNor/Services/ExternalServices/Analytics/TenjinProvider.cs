@@ -1,7 +1,7 @@
 /*
  * Connects to Tenjin when Unity calls Start and reconnects each time the app resumes. It forwards
  * each event by name, with the "value" parameter as a string when there is one. The interface Init
- * does nothing, so SendEvent depends on the component's Start having run.
+ * does nothing, so SendEvent depends on the component's Start having run; it is not ready before.
  */
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
         #region INTERFACE IMPLEMENTATION
         public bool IsReady
         {
-            get { return true; }
+            get { return TenjinInstance != null; }
         }
 
         private void Start()

@@ -183,7 +183,7 @@ namespace AlreNor.Services.ExternalServices.IAP
             var PayloadStr = (string)jsonObj["Payload"];
             string ProductId = purchaseEventArgs.purchasedProduct.definition.id;
             double UnitPrice = 0;
-            double.TryParse(localizedPriceString, out UnitPrice);
+            UnitPrice = (double)purchaseEventArgs.purchasedProduct.metadata.localizedPrice;
             var payload2 = (Dictionary<string, object>)MiniJson.JsonDecode(PayloadStr);
             var Receipt = (string)payload2["json"];
             var Signature = (string)payload2["signature"];

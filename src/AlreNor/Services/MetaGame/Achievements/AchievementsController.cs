@@ -148,7 +148,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                 });
 
                 return ShopController.GetCatalogue().Then(shopCatalogue => shopCatalogue.AddProductQuantity(prize, true, useCompensation))
-                    .Then(shopProduct => new AchievementReward(shopProduct, Account.GetMyLocalProfile()));
+                    .Then(shopProduct => new AchievementReward(new List<ShopProduct>{shopProduct}, Account.GetMyLocalProfile()));
             });
         }
         
@@ -200,7 +200,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                     return Promise<AchievementReward>.Rejected(new Exception("No reward for this achievement"));
 
                 achievement.Save();
-                return ShopController.GetCatalogue().Then(shopCatalogue => ShopController.UnlockMultipleShopProductSequential(shopCatalogue, prizes))
+                return ShopController.GetCatalogue().Then(shopCatalogue => ShopController.UnlockMultipleShopProductSequential(shopCatalogue, prizes, false))
                     .Then(shopProducts => Promise<AchievementReward>.Resolved(new AchievementReward(new List<ShopProduct>(shopProducts), Account.GetMyLocalProfile())));
             })
             .Catch(error =>
@@ -243,7 +243,7 @@ namespace AlreNor.Services.MetaGame.Achievements
             });
 
             return GetAchievementPrizesSequential(achievements).Then(prizes => ShopController.GetCatalogue()
-                .Then(shopCatalogue => ShopController.UnlockMultipleShopProductSequential(shopCatalogue, prizes))
+                .Then(shopCatalogue => ShopController.UnlockMultipleShopProductSequential(shopCatalogue, prizes, false))
                 .Then(shopProducts => Promise<AchievementReward>.Resolved(new AchievementReward(new List<ShopProduct>(shopProducts), Account.GetMyLocalProfile()))));
         }
 

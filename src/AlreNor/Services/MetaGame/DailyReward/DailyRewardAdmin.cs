@@ -1,7 +1,6 @@
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Services.MetaGame.DailyRewards.Model;
 using RSG;
 using UnityEngine;

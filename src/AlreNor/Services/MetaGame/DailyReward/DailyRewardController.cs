@@ -6,7 +6,6 @@ using AlreNor.Tools.Extensions;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Services.Security;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Services.MetaGame.DailyRewards.Model;
@@ -38,7 +37,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
         { 
             return DataLoader.GetList<DailyRewardProduct> ("/daily_reward/get", "daily_reward", null, CACHE_KEY, true, "daily_reward.json", false, false, forceReset, needSDKInitialized, null, 3, TIME_UNIT.Hours, null)
                 .Then (delegate(List<DailyRewardProduct> dailyRewardProducts) {
-                    return Account.GetProfile (false, !needSDKInitialized)
+                    return Account.GetProfile (forceReset, !needSDKInitialized)
                         .Then (delegate(SelfUser selfUser) {
                             int nbConsecutiveDays = (selfUser.LastCheckin.Date - selfUser.DailyRewardStrikeStart.Date).Days;
                             int lastClaimedIndex = nbConsecutiveDays % dailyRewardProducts.Count;
@@ -154,7 +153,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
                 return Promise<ActionToken>.Rejected (new SystemException ("Should not restore daily rewards"));
 
             JSONObject payload = new JSONObject ();
-            payload.Add ("restore_type", Shell.AlreNorSDK.Services.MetaGame.Shop.Model.CURRENCY_METHODS.GetString (currencyRestoreType));
+            payload.Add ("restore_type", CURRENCY_METHODS.GetString (currencyRestoreType));
 
             return DataLoader.GetOne<ActionToken> ("/daily_reward/restore", "action_token", payload, null, true, null, false, false, false, true, null, 3, TIME_UNIT.Hours, null)
                 .Then (delegate(ActionToken response) {
@@ -195,12 +194,12 @@ namespace AlreNor.Services.MetaGame.DailyReward
                             return Get (false, true)
                                 .Then (delegate(List<DailyRewardProduct> dailyRewardProducts) {
                                     if (daysBtwStartAndNow < dailyRewardProducts.Count)
-                                        return Promise<List<ShopProduct>>.Resolved (null);
+                                        return ShopController.UpdateProducts (claimAllResponse);
 
                                     GetCheckinResponse ().SetShouldRestore (true);
                                     return Reset ()
                                         .Then (delegate(DailyRewardResetResponse resetResponse) {
-                                            return Promise<List<ShopProduct>>.Resolved (null);
+                                            return ShopController.UpdateProducts (claimAllResponse);
                                         });
                                 });
                         });
@@ -212,7 +211,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
             if (dailyRewardProduct.State != DailyRewardProduct.STATE.CLAIMABLE)
                 return Promise<ShopProduct>.Rejected (null);
 
-            return Claim ((string)(JSONNode)dailyRewardProduct.ActionToken);
+            return Claim (dailyRewardProduct.ActionToken.action_token);
         }
 
         public static IPromise<ShopProduct> Claim(string actionToken)

@@ -80,7 +80,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
             return Thresholds.Last();
         }
 
-        public bool UpdateUserValueAndCheckReward(int achievementValue, bool isIncrement)
+        public bool UpdateUserValueAndCheckReward(int achievementValue, bool isIncrement = false)
         {
             return UpdateUserValueAndGetThresholds(achievementValue, isIncrement).Count > 0;
         }

@@ -107,7 +107,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
                 Instance = catalogue;
                 Instance.Save(isAdmin);
                 return Promise<AchievementsCatalogue>.Resolved(Instance);
-            });
+            }).Catch(error => internetPromise);
         }
 
         // ---- CLASS ----

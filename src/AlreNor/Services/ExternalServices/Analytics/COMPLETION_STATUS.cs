@@ -1,0 +1,8 @@
+namespace AlreNor.Services.ExternalServices.Analytics
+{
+    public enum COMPLETION_STATUS
+    {
+        FAIL,
+        COMPLETE
+    }
+}

@@ -1,0 +1,8 @@
+namespace AlreNor.Services.ExternalServices.Analytics
+{
+    public enum GAME_TYPE
+    {
+        STAGE,
+        ENDLESS
+    }
+}
