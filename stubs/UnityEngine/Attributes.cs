@@ -115,6 +115,25 @@ namespace UnityEngine
 		public int order { get; set; }
 	}
 
+	public enum RuntimeInitializeLoadType
+	{
+		AfterSceneLoad,
+		BeforeSceneLoad
+	}
+
+	// A static method the host calls when the game starts (EngineHost: the first Step after a start or a Reset).
+	[AttributeUsage(AttributeTargets.Method, Inherited = false)]
+	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+	{
+		public RuntimeInitializeOnLoadMethodAttribute()
+		{
+		}
+
+		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
+		{
+		}
+	}
+
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
 	public sealed class AddComponentMenu : Attribute
 	{

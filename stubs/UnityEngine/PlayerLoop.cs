@@ -24,6 +24,7 @@ namespace UnityEngine
 			try
 			{
 				Time.Advance(deltaTime);
+				Engine.RunInitializeOnLoadMethods();
 				Engine.stepCounter++;
 				SceneManager.RunAsyncLoads();
 				Engine.RaiseFinishedOperations();
@@ -86,6 +87,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			Application.quitRequested = false;
+			Engine.launched = false;
 		}
 
 		public static void ApplicationPause(bool paused)
@@ -120,6 +122,24 @@ namespace UnityEngine
 		internal static Thread loopThread;
 		internal static int stepCounter;
 		internal static int eofCounter;
+		internal static bool launched;
+
+		// The [RuntimeInitializeOnLoadMethod] methods of the game's assemblies, once per start.
+		internal static void RunInitializeOnLoadMethods()
+		{
+			if (launched)
+				return;
+			launched = true;
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				if (!Array.Exists(assembly.GetReferencedAssemblies(), name => name.Name == "Stubs"))
+					continue;
+				foreach (Type type in assembly.GetTypes())
+					foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false))
+							method.Invoke(null, null);
+			}
+		}
 
 		static readonly Dictionary<(Type, string, int), MethodInfo> MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 

@@ -35,6 +35,12 @@ namespace AlreNor.Tools.Unity
             }
         }
 
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+        private static void CreateAtStart()
+        {
+            var executor = instance;
+        }
+
         private static bool IsMainThread
         {
             get { return _mainThread == null || _mainThread == Thread.CurrentThread; }

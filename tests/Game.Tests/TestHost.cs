@@ -1,0 +1,101 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Backend;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	// The engine stand-in is one global state, like Unity: every test runs in this one collection.
+	[CollectionDefinition("Game")]
+	public class GameCollection : ICollectionFixture<ServerFixture>
+	{
+	}
+
+	// The server stand-in on the address the LOCAL workspace settings point at, for the whole run.
+	public class ServerFixture : IDisposable
+	{
+		public BackendServer Server { get; } = new BackendServer("http://127.0.0.1:3000/");
+
+		public ServerFixture()
+		{
+			Server.Start();
+		}
+
+		public void Dispose()
+		{
+			Server.Stop();
+		}
+	}
+
+	public static class TestHost
+	{
+		[ModuleInitializer]
+		internal static void UseTemporaryDataFolder()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+			Directory.CreateDirectory(folder);
+			Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
+		}
+
+		// The statics of the game's code as they are at launch (collections by their content).
+		static readonly List<(FieldInfo Field, object Value, List<object> Content)> Launch = Snapshot();
+
+		static List<(FieldInfo, object, List<object>)> Snapshot()
+		{
+			var fields = new List<(FieldInfo, object, List<object>)>();
+			foreach (Type type in typeof(AlreNor.Services.DevTools.Cache.DataCache).Assembly.GetTypes())
+			{
+				if (type.IsGenericTypeDefinition || type.Namespace == null || !type.Namespace.StartsWith("AlreNor")) continue;
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.IsLiteral) continue;
+					object value = field.GetValue(null);
+					var content = value is IEnumerable items && (value is IDictionary || value is IList || value.GetType().Name.StartsWith("Queue"))
+						? items.Cast<object>().ToList() : null;
+					fields.Add((field, value, content));
+				}
+			}
+			return fields;
+		}
+
+		// A fresh start of the app: no objects, the statics as at launch, and (unless kept) no saved data.
+		public static void NewLaunch(bool keepSavedData = false)
+		{
+			EngineHost.Reset();
+			if (!keepSavedData) PlayerPrefs.DeleteAll();
+			foreach (var (field, value, content) in Launch)
+			{
+				if (content != null) Refill(value, content);
+				if (!field.IsInitOnly) field.SetValue(null, value);
+			}
+		}
+
+		static void Refill(object collection, List<object> content)
+		{
+			collection.GetType().GetMethod("Clear").Invoke(collection, null);
+			foreach (object item in content)
+			{
+				if (collection is IDictionary dictionary)
+				{
+					Type pair = item.GetType();
+					dictionary.Add(pair.GetProperty("Key").GetValue(item), pair.GetProperty("Value").GetValue(item));
+				}
+				else if (collection is IList list) list.Add(item);
+				else collection.GetType().GetMethod("Enqueue").Invoke(collection, new[] { item });
+			}
+		}
+
+		public static bool Until(Func<bool> condition, int maxFrames = 600)
+		{
+			return EngineHost.RunUntil(condition, maxFrames);
+		}
+	}
+}
