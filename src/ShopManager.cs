@@ -293,7 +293,7 @@ public class ShopManager : MonoBehaviour
     {
         // Unlocks "basic" first so it is owned before selection; SelectSkinWithId resolves false
         // if skins has no "basic" entry.
-        ShopController.UnlockShopProduct("skins", "basic", fromExternal:false)
+        ShopController.UnlockShopProduct("skins", "basic")
             .ThenInMainThread((product) => {
                 SelectSkinWithId("basic");
             });

@@ -55,10 +55,8 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool quitRequested { get; internal set; }
 
-		public static string streamingAssetsPath
-		{
-			get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
-		}
+		// The output's StreamingAssets folder; the host may point it elsewhere.
+		public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
 		// GAME_DATA_PATH, else a folder named after the product under the user's local data folder.
 		public static string persistentDataPath
@@ -318,6 +316,8 @@ namespace UnityEngine
 		// Settable by the host.
 		public static int width { get; set; } = 1080;
 		public static int height { get; set; } = 1920;
+		// 0 when unknown, as in Unity.
+		public static float dpi { get; set; }
 	}
 
 	public enum KeyCode

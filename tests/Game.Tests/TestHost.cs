@@ -43,6 +43,21 @@ namespace Game.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 			Directory.CreateDirectory(folder);
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
+			UnityEngine.Application.streamingAssetsPath = Path.Combine(folder, "StreamingAssets");
+		}
+
+		// The game writes into StreamingAssets (settings, catalogues): each launch gets a fresh copy of the shipped files.
+		static void CopyStreamingAssets()
+		{
+			string target = UnityEngine.Application.streamingAssetsPath;
+			if (Directory.Exists(target)) Directory.Delete(target, true);
+			string source = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string copy = Path.Combine(target, Path.GetRelativePath(source, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
 		}
 
 		// The statics of the game's code as they are at launch (collections by their content).
@@ -70,7 +85,11 @@ namespace Game.Tests
 		public static void NewLaunch(bool keepSavedData = false)
 		{
 			EngineHost.Reset();
-			if (!keepSavedData) PlayerPrefs.DeleteAll();
+			if (!keepSavedData)
+			{
+				PlayerPrefs.DeleteAll();
+				CopyStreamingAssets();
+			}
 			foreach (var (field, value, content) in Launch)
 			{
 				if (content != null) Refill(value, content);

@@ -69,8 +69,6 @@ namespace AlreNor.Services.GameTools {
                     CACHE_KEY,
                     true, // We should do it always because app, platform and environment don't matter
                     FILE_PATH,
-                    fileCacheOnly: false,
-                    decryptCache: false,
                     forceReset: forceReset,
                     nbCacheTime: appParameters["nbCacheTime"].AsInt,
                     timeUnit: (Cache.TIME_UNIT) appParameters["timeUnit"].AsInt)
@@ -99,7 +97,7 @@ namespace AlreNor.Services.GameTools {
             if (availableNames.Count == 0) {
                 throw new Exception("RandomName: No available name.");
             }
-            var randomName = availableNames.GetRandomElement();
+            var randomName = availableNames.RandomElement();
             availableNames.Remove(randomName);
             usedNames.Add(randomName);
             return randomName;

@@ -2,7 +2,6 @@ using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Request;
-using AlreNor.Services.DevTools.Tracking;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Tools.Unity;
 using RSG;

@@ -8,8 +8,8 @@ using UnityEngine;
 namespace AlreNor.Tools.Unity
 {
     /// <summary>
-    /// Runs actions and coroutines on the main thread. Callbacks may be queued from any thread.
-    /// Creates itself as a hidden object that survives scene loads.
+    /// Runs actions and coroutines on the main thread, from its next Update. Callbacks may be queued from any thread.
+    /// Creates itself at start as a hidden object that survives scene loads.
     /// </summary>
     public class MainThreadExecutor : MonoBehaviour
     {
@@ -58,10 +58,7 @@ namespace AlreNor.Tools.Unity
 
         public static void ExecuteCoroutine(IEnumerator coroutine)
         {
-            if (IsMainThread)
-                instance.StartCoroutine(coroutine);
-            else
-                Enqueue(Coroutines, coroutine);
+            Enqueue(Coroutines, coroutine);
         }
 
         public static void StartSequence(Sequence sequence, int numberOfRepeat, float initialDelay, float repeateRate)

@@ -8,7 +8,7 @@ using UnityEngine;
 using AlreNor.Tools;
 using AlreNor.Services.DevTools.EventListener;
 using AlreNor.Services.ExternalServices.Analytics;
-using AlreNor.Services.ExternalServices.Analytics.GDPREvents;
+using static AlreNor.Services.ExternalServices.Analytics.GDPREvents;
 
 
 namespace AlreNor.Services.ExternalServices.Ads

@@ -19,7 +19,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
         }
 
         internal PatternController GetRandomPattern() {
-            return (Patterns.Count == 0) ? null : Patterns.GetRandomElement();
+            return (Patterns.Count == 0) ? null : Patterns.RandomElement();
         }
 
         internal PatternController GetSpecificPattern(int index) {

@@ -21,7 +21,7 @@ namespace AlreNor.Services.MetaGame.Chest
 
         public static IPromise<List<UserChest>> GetMine() =>
             DataLoader.GetList<UserChest>("/chest/get/mine", "chests", cacheKey: CACHE_KEY,
-                modifyResults: false);
+                forceReset: true);
 
         public static IPromise<List<UserChest>> ActivateOne(UserChest chest)
         {
@@ -32,7 +32,7 @@ namespace AlreNor.Services.MetaGame.Chest
             };
 
             return DataLoader.GetList<UserChest>("/chest/activate", "chests", jsonRequest, CACHE_KEY,
-                modifyResults: false);
+                forceReset: true);
         }
 
         public static IPromise<UserChest> ClaimOne(UserChest chest)
@@ -45,7 +45,7 @@ namespace AlreNor.Services.MetaGame.Chest
 
             return DataLoader.GetOne<UserChest>("/chest/claim", "chest", jsonRequest, CACHE_KEY, true, null,
                 false, false,
-                false);
+                true);
         }
 
         public static IPromise<UserChest> OpenOne(UserChest chest)
@@ -56,13 +56,11 @@ namespace AlreNor.Services.MetaGame.Chest
                 {"user_category_product_ownership_id", chest.UserCategoryProductOwnerShipId}
             };
 
-            return DataLoader.GetOne<UserChest>("/chest/open", "chest", jsonRequest, null,
-                modifyResults: false);
+            return DataLoader.GetOne<UserChest>("/chest/open", "chest", jsonRequest, null);
         }
 
         public static IPromise<UserChest> ClaimFreeOne() =>
-            DataLoader.GetOne<UserChest>("/chest/claim/free", "chests", null, null,
-                modifyResults: false);
+            DataLoader.GetOne<UserChest>("/chest/claim/free", "chests", null, null);
 
         public static IPromise<List<UserChest>> AccelerateOne(UserChest chest, string actionToken)
         {
@@ -74,7 +72,7 @@ namespace AlreNor.Services.MetaGame.Chest
             };
 
             return DataLoader.GetList<UserChest>("/chest/open", "chests", jsonRequest,
-                CACHE_KEY, modifyResults: false);
+                CACHE_KEY, forceReset: true);
         }
 
         public static IPromise<List<UserChest>> Buy(ChestProduct chest, CURRENCY currency, int quantity)
@@ -88,7 +86,7 @@ namespace AlreNor.Services.MetaGame.Chest
             MoneyController.Pay(currency, chest.GetPrice(currency), TransactionSource.NONE);
 
             return DataLoader.GetList<UserChest>("/chest/buy", "chests", jsonRequest, CACHE_KEY,
-                modifyResults: false);
+                forceReset: true);
         }
     }
 }

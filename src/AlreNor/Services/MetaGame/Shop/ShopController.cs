@@ -20,7 +20,7 @@ namespace AlreNor.Services.MetaGame.Shop
         
         //--State
 
-        public static IPromise<ShopCatalogue> SyncCatalogue() { return ShopSDK.SyncCatalogue(); }
+        public static IPromise<ShopCatalogue> SyncCatalogue() { return ShopSDK.SyncCatalogue(false); }
 
 
         public static IPromise<ShopCatalogue> GetCatalogue(bool forceReset = false)
@@ -31,13 +31,13 @@ namespace AlreNor.Services.MetaGame.Shop
 
         public static IPromise<List<ShopCategory>> GetCategories()
         {
-            return ShopSDK.GetCategories();
+            return ShopSDK.GetCategories(false);
         }
 
 
         public static IPromise<ShopCategory> GetCategory(string categoryId)
         {
-            return ShopSDK.GetCategory(categoryId);
+            return ShopSDK.GetCategory(categoryId, false);
         }
 
 
@@ -51,13 +51,13 @@ namespace AlreNor.Services.MetaGame.Shop
 
         public static IPromise<ShopProduct> GetProduct(string categoryId, string productId)
         {
-            return ShopSDK.GetProduct(categoryId, productId);
+            return ShopSDK.GetProduct(categoryId, productId, false);
         }
 
 
         public static IPromise<T> GetProduct<T>(string categoryId, string productId) where T : ShopProduct, new()
         {
-            return ShopSDK.GetProduct<T>(categoryId, productId);
+            return ShopSDK.GetProduct<T>(categoryId, productId, false);
         }
 
         public static IPromise<ShopProduct> GetCategoryActivated(string categoryId, string productId = null)

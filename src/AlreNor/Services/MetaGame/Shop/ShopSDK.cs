@@ -66,7 +66,7 @@ namespace AlreNor.Services.MetaGame.Shop
                     {
                         url = "/admin" + url;
                     }
-                    return DataLoader.GetList<ShopCategory>(url, "categories", isAdmin:isAdmin).Then((categories) =>
+                    return DataLoader.GetList<ShopCategory>(url, "categories", adminUse:isAdmin).Then((categories) =>
                     {
                         foreach (var category in categories)
                         {
@@ -89,11 +89,11 @@ namespace AlreNor.Services.MetaGame.Shop
                                 .Add("category_id", categoryId);
                 var endPoint = (isAdmin) ? "/admin/shop/category/get/one" : "/shop/product/get/category";
                 var jsonField = (isAdmin) ? "category" : null;
-                return DataLoader.GetOne<ShopCategory>(endPoint, jsonField, param, isAdmin:isAdmin).Then((category) =>
+                return DataLoader.GetOne<ShopCategory>(endPoint, jsonField, param, adminUse:isAdmin).Then((category) =>
                 {
                     if (category == null)
                     {
-                        return null;
+                        return Promise<ShopCategory>.Resolved(null);
                     }
                     return GetCatalogue(isAdmin).Then((shopCatalogue) => {
                         shopCatalogue.AddCategory(category, isAdmin);
@@ -115,11 +115,11 @@ namespace AlreNor.Services.MetaGame.Shop
                                 .Add("category_id", categoryId)
                                 .Add("level", (int)level);
                 var url = (isAdmin ? "/admin" : string.Empty) + "/shop/product/get/category/level";
-                return DataLoader.GetOne<ShopCategory>(url, null, param, isAdmin: isAdmin).Then((category) =>
+                return DataLoader.GetOne<ShopCategory>(url, null, param, adminUse: isAdmin).Then((category) =>
                 {
                     if (category == null)
                     {
-                        return null;
+                        return Promise<Dictionary<string, ShopProduct>>.Resolved(null);
                     }
                     return GetCatalogue(isAdmin).Then((shopCatalogue) => {
                         shopCatalogue.AddCategory(category, isAdmin);
@@ -180,7 +180,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 {
                     endPoint = "/admin" + endPoint;
                 }
-                return DataLoader.GetOne<T>(endPoint, "product", param, isAdmin:isAdmin);
+                return DataLoader.GetOne<T>(endPoint, "product", param, adminUse:isAdmin);
             }).Then((product) =>
             {
                 return GetCatalogue(isAdmin).Then((shopCatalogue) => {

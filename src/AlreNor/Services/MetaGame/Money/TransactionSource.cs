@@ -1,0 +1,8 @@
+namespace AlreNor.Services.MetaGame.Money
+{
+    // What a payment is for.
+    public enum TransactionSource
+    {
+        NONE
+    }
+}
