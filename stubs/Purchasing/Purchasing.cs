@@ -139,7 +139,7 @@ namespace UnityEngine.Purchasing
 		public ProductMetadata metadata { get; private set; }
 		public bool availableToPurchase { get; private set; }
 		// Null until the product is bought.
-		public string receipt { get; internal set; }
+		public string receipt { get; set; }
 	}
 
 	public class ProductCollection
@@ -159,7 +159,7 @@ namespace UnityEngine.Purchasing
 
 	public class PurchaseEventArgs
 	{
-		internal PurchaseEventArgs(Product purchasedProduct)
+		public PurchaseEventArgs(Product purchasedProduct)
 		{
 			this.purchasedProduct = purchasedProduct;
 		}

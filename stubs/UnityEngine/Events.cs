@@ -5,29 +5,35 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 
-	// Listeners added in code; Instantiate carries them to the copy like the inspector's persistent calls.
+	// Listeners added in code; as in Unity, Instantiate does not carry them to the copy.
 	public class UnityEvent
 	{
-		List<UnityAction> _listeners = new List<UnityAction>();
+		[System.NonSerialized]
+		List<UnityAction> _listeners;
+
+		List<UnityAction> Listeners
+		{
+			get { return _listeners ?? (_listeners = new List<UnityAction>()); }
+		}
 
 		public void AddListener(UnityAction call)
 		{
-			_listeners.Add(call);
+			Listeners.Add(call);
 		}
 
 		public void RemoveListener(UnityAction call)
 		{
-			_listeners.Remove(call);
+			Listeners.Remove(call);
 		}
 
 		public void RemoveAllListeners()
 		{
-			_listeners.Clear();
+			Listeners.Clear();
 		}
 
 		public void Invoke()
 		{
-			foreach (UnityAction call in _listeners.ToArray())
+			foreach (UnityAction call in Listeners.ToArray())
 				call();
 		}
 	}

@@ -316,7 +316,7 @@ namespace UnityEngine
 				for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
 				{
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						f.SetValue(copy, CopyValue(f.GetValue(value), map));
+						f.SetValue(copy, f.IsDefined(typeof(NonSerializedAttribute), false) ? null : CopyValue(f.GetValue(value), map));
 				}
 				return copy;
 			}

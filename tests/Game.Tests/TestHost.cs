@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Backend;
+using RSG;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +33,13 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			Server.Stop();
+		}
+	}
+
+	public class RejectedException : Exception
+	{
+		public RejectedException(Exception error) : base("rejected: " + error.Message, error)
+		{
 		}
 	}
 
@@ -110,6 +118,30 @@ namespace Game.Tests
 				else if (collection is IList list) list.Add(item);
 				else collection.GetType().GetMethod("Enqueue").Invoke(collection, new[] { item });
 			}
+		}
+
+		// Steps frames until the promise settles; its value, or its rejection thrown.
+		public static T Wait<T>(IPromise<T> promise)
+		{
+			T result = default(T);
+			Exception error = null;
+			bool settled = false;
+			promise.Then(value => { result = value; settled = true; })
+				.Catch(e => { error = e; settled = true; });
+			Assert.True(Until(() => settled), "the promise never settled");
+			if (error != null) throw new RejectedException(error);
+			return result;
+		}
+
+		public static void Wait(IPromise promise)
+		{
+			Wait(promise.Then(() => Promise<bool>.Resolved(true)));
+		}
+
+		// The rejection a promise settled with.
+		public static Exception Rejection<T>(IPromise<T> promise)
+		{
+			return Assert.Throws<RejectedException>(() => Wait(promise)).InnerException;
 		}
 
 		public static bool Until(Func<bool> condition, int maxFrames = 600)

@@ -35,7 +35,7 @@ namespace AlreNor.Services.GamingCloud
         /// </summary>
         /// <param name="appSlug">application slug</param>
         /// <returns></returns>
-        public static IPromise<Application> GetOne(string appSlug, bool isAdmin = true)
+        public static IPromise<Application> GetOne(string appSlug, bool isAdmin = true, bool forceReset = false)
         {
             return DataLoader.GetOne<Application>(
                 isAdmin ? "/admin/application/get" : "/application/get",
@@ -47,7 +47,8 @@ namespace AlreNor.Services.GamingCloud
                 CACHE_KEY,
                 false,
                 FILE_PATH,
-                isAdmin
+                isAdmin,
+                forceReset: forceReset
             );
         }
 
@@ -92,9 +93,10 @@ namespace AlreNor.Services.GamingCloud
         /// <returns></returns>
         public static IPromise<Application> SelectApplication(string appSlug)
         {
-            return GetOne(appSlug).Then((Application application) =>
+            return GetOne(appSlug, true, true).Then((Application application) =>
             {
                 Application = application;
+                _initPromise = Promise<Application>.Resolved(application);
                 //we load the app settings related to the new application we just loaded
                 return WorkspaceSettings.Get().Then(
                     (WorkspaceSettings workspaceSettings) =>

@@ -33,7 +33,7 @@ namespace AlreNor.Services.GamingCloud
                 { "lastname", lastName }
             };
 
-            return Request.RequestHandler.PostAsAdminForStageProd("/admin/member/create", param)
+            return Request.RequestHandler.PostAsAdminForStageProd("/admin/member/create", param, noCredentials: true)
                 .Then((apiResponses) =>
                 {
                     DataCache.RemoveAll();
@@ -56,7 +56,7 @@ namespace AlreNor.Services.GamingCloud
                 { "password", password }
             };
 
-            return Request.RequestHandler.PostAsAdminForStageProd("/admin/member/login", param)
+            return Request.RequestHandler.PostAsAdminForStageProd("/admin/member/login", param, noCredentials: true)
                 .Then((apiResponses) =>
                 {
                     DataCache.RemoveAll();

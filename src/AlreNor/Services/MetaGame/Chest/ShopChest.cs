@@ -55,7 +55,7 @@ namespace AlreNor.Services.MetaGame.Chest
         {
             return ApplicationController.GetSelectedApplication(true).Then(app => ShopController.GetMineCategory("chests").Then(chests =>
                 {
-                    if (chests.Count < (int)app.ModulesConfig["chests"]["nbSlots"])
+                    if (chests.Values.Sum(c => c.Quantity) < (int)app.ModulesConfig["chests"]["nbSlots"])
                     {
                         return true;
                     }

@@ -253,7 +253,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
             var jParameters = new JSONObject();
             jParameters.Add("category_id", shopProduct.CategoryId);
-            jParameters.Add("product_id", shopProduct.ProductId);
+            jParameters.Add("product_id", shopProduct.ProductId).Add("quantity", quantity);
 
             DataLoader.GetOne<ShopProduct>("/shop/product/use", "product", jParameters)
             .Then(product =>
@@ -285,7 +285,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 ShopSDK.GetCatalogue( false, false, true)
                 .Then(shopCatalogue =>
                 {
-                    if (application.ModulesConfig.ContainsKey("shop"))
+                    if (application.ModulesConfig.ContainsKey("shop") && DataCache.GetValue("STARTING_INVENTORY") == null)
                     {
                         string startingInventory = (string)application.ModulesConfig["shop"]["starting_inventory"];
                         return GetProduct<ShopProductPack>("product_packs", startingInventory)
@@ -297,7 +297,7 @@ namespace AlreNor.Services.MetaGame.Shop
                                 lPromises.Add(shopCatalogue.SetProductQuantity(productRef));
                             }
                             return Promise<ShopProduct>.All(lPromises)
-                                .Then(products => shopCatalogue);
+                                .Then(products => { DataCache.CacheValue("STARTING_INVENTORY", true); return shopCatalogue; });
                         });
                     }
                     else
