@@ -121,8 +121,8 @@ namespace UnityEngine
 			Task.Run(async () =>
 			{
 				Result result = await SendAsync(method, url, form, timeoutSeconds);
-				Interlocked.Decrement(ref Engine.requestsInFlight);
 				done(result);
+				Interlocked.Decrement(ref Engine.requestsInFlight);
 				Engine.operationSignal.Set();
 			});
 		}

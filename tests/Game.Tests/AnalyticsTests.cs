@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using AlreNor;
 using AlreNor.Libs.JSON;
@@ -104,9 +103,7 @@ namespace Game.Tests
 
 			// The next launch reads its group from the cache (set here to the other one, so a new random pick would show).
 			DataCache.CacheJSONObject("ABTestGroup", new JSONObject().Add("swing_speed_test", 1 - group), keepOnLogout: true);
-			EngineHost.Step();
 			TestHost.NewLaunch(keepSavedData: true);
-			typeof(ABTesting).GetField("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new ABTesting());
 			Assert.Equal(speeds[1 - group], TestHost.Wait(ABTesting.GetMyConfig("swing_speed_test"))["swing_speed"]["value"].AsFloat);
 		}
 

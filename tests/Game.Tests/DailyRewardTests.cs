@@ -196,6 +196,7 @@ namespace Game.Tests
 			}
 			finally
 			{
+				MemberController.LogOut();
 				lock (server.State) server.State.Applications["ropeswing"]["modules"].AsObject().Remove("daily_reward");
 			}
 		}

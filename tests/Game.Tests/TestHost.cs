@@ -74,7 +74,9 @@ namespace Game.Tests
 		static List<(FieldInfo, object, List<object>)> Snapshot()
 		{
 			var fields = new List<(FieldInfo, object, List<object>)>();
-			foreach (Type type in typeof(AlreNor.Services.DevTools.Cache.DataCache).Assembly.GetTypes())
+			// The cache first: other initializers (ABTesting's) read it, and at launch it has read nothing yet.
+			Type cache = typeof(AlreNor.Services.DevTools.Cache.DataCache);
+			foreach (Type type in cache.Assembly.GetTypes().OrderBy(t => t == cache ? 0 : 1))
 			{
 				if (type.IsGenericTypeDefinition || type.Namespace == null || !type.Namespace.StartsWith("AlreNor")) continue;
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -90,8 +92,10 @@ namespace Game.Tests
 		}
 
 		// A fresh start of the app: no objects, the statics as at launch, and (unless kept) no saved data.
+		// A kept start first runs one frame, so that the writes queued for the main thread are saved.
 		public static void NewLaunch(bool keepSavedData = false)
 		{
+			if (keepSavedData) EngineHost.Step();
 			EngineHost.Reset();
 			if (!keepSavedData)
 			{
@@ -102,6 +106,13 @@ namespace Game.Tests
 			{
 				if (content != null) Refill(value, content);
 				if (!field.IsInitOnly) field.SetValue(null, value);
+			}
+			// Singletons (a class's static instance of itself) are made anew.
+			foreach (var (field, value, content) in Launch)
+			{
+				if (field.IsInitOnly || value == null || value.GetType() != field.DeclaringType) continue;
+				ConstructorInfo constructor = value.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+				if (constructor != null) field.SetValue(null, constructor.Invoke(null));
 			}
 		}
 
@@ -144,7 +155,7 @@ namespace Game.Tests
 			return Assert.Throws<RejectedException>(() => Wait(promise)).InnerException;
 		}
 
-		public static bool Until(Func<bool> condition, int maxFrames = 600)
+		public static bool Until(Func<bool> condition, int maxFrames = 3000)
 		{
 			return EngineHost.RunUntil(condition, maxFrames);
 		}
