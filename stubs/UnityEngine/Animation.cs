@@ -7,7 +7,7 @@ namespace UnityEngine
 	{
 	}
 
-	// Parameters are kept by name; a trigger reads as a true bool until ResetTrigger (no state machine consumes it).
+	// Parameters are kept by name; a trigger reads as a true bool (no state machine consumes it).
 	public class Animator : Behaviour
 	{
 		NamedValues _parameters = new NamedValues();
@@ -17,9 +17,7 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { _parameters.Set(name, value); }
 		public void SetBool(string name, bool value) { _parameters.Set(name, value); }
 		public void SetTrigger(string name) { _parameters.Set(name, true); }
-		public void ResetTrigger(string name) { _parameters.Set(name, false); }
 
-		public int GetInteger(string name) { return _parameters.Get(name) is int i ? i : 0; }
 		public bool GetBool(string name) { return _parameters.Get(name) is bool b && b; }
 	}
 

@@ -21,11 +21,6 @@ namespace UnityEngine.Events
 			Listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			Listeners.Remove(call);
-		}
-
 		public void RemoveAllListeners()
 		{
 			Listeners.Clear();

@@ -107,21 +107,9 @@ namespace UnityEngine
 	{
 		Vector3[] _positions = new Vector3[0];
 
-		public int positionCount
-		{
-			get { return _positions.Length; }
-			set { System.Array.Resize(ref _positions, value); }
-		}
-
 		public void SetPositions(Vector3[] positions)
 		{
-			for (int i = 0; i < positions.Length && i < _positions.Length; i++)
-				_positions[i] = positions[i];
-		}
-
-		public Vector3 GetPosition(int index)
-		{
-			return _positions[index];
+			_positions = (Vector3[])positions.Clone();
 		}
 	}
 
@@ -167,8 +155,6 @@ namespace UnityEngine
 		public void SetTexture(string name, Texture value) { _properties.Set(name, value); }
 
 		public float GetFloat(string name) { return _properties.Get(name) is float f ? f : 0f; }
-		public Vector4 GetVector(string name) { return _properties.Get(name) is Vector4 v ? v : Vector4.zero; }
-		public Texture GetTexture(string name) { return _properties.Get(name) as Texture; }
 	}
 
 	public class RenderTexture : Texture

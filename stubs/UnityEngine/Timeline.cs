@@ -235,14 +235,6 @@ namespace UnityEngine.Timeline
 			return _clips;
 		}
 
-		// A clip with a new asset of type T, starting at 0.
-		public TimelineClip CreateClip<T>() where T : PlayableAsset
-		{
-			TimelineClip clip = new TimelineClip { asset = ScriptableObject.CreateInstance<T>(), displayName = typeof(T).Name };
-			_clips.Add(clip);
-			return clip;
-		}
-
 		public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
 		{
 			return Playable.Create(graph, inputCount);
