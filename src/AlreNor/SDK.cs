@@ -151,7 +151,7 @@ namespace AlreNor
         /// </summary>
         public static IPromise<JSONNode> Ping()
         {
-            return WebRequest.PostRequest($"https://api.gamecloud.example", new JSONObject(), 5000);
+            return WorkspaceSettings.Get().Then(settings => WebRequest.PostRequest(settings.GetUrl(), new JSONObject(), settings.RequestTimeout));
         }
 
         public static void ClearCache()

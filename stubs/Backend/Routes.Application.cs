@@ -9,6 +9,7 @@ namespace Backend
 	{
 		void RegisterApplicationRoutes()
 		{
+			Route("/", r => new JsonObject());
 			Route("/application/get", r => new JsonObject { ["application"] = FindApplication(r).DeepClone() });
 			Route("/admin/application/get", r => { r.NeedMember(); return new JsonObject { ["application"] = FindApplication(r).DeepClone() }; });
 			Route("/admin/application/update", UpdateApplication);

@@ -222,7 +222,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LiveOpsReadByTypePingAndClearCache()
+		public void LiveOpsReadByTypeAndClearCache()
 		{
 			SignIn();
 			Assert.Equal(3, TestHost.Wait(LiveOps.GetInt("lives", 0)));
@@ -232,10 +232,6 @@ namespace Game.Tests
 			Assert.Equal(7, TestHost.Wait(LiveOps.GetInt("missing", 7)));
 			Assert.Equal(2, TestHost.Wait(LiveOps.GetJsonObject("swing_speed_test"))["CONFIGS"].Count);
 
-			DateTime sent = DateTime.UtcNow;
-			TestHost.Rejection(SDK.Ping());
-			Assert.True(DateTime.UtcNow - sent < TimeSpan.FromSeconds(5));
-
 			string id = Session.Instance.Id;
 			Assert.True(DataCache.HasDataKey("LiveOps"));
 			SDK.ClearCache();
@@ -243,6 +239,43 @@ namespace Game.Tests
 			Assert.False(DataCache.HasDataKey("LiveOps"));
 			TestHost.NewLaunch(keepSavedData: true);
 			Assert.Equal(id, Session.Instance.Id);
+		}
+	
+		[Fact]
+		public void PingAnswersWhileTheServerRunsAndFailsWhenItIsStopped()
+		{
+			Assert.Equal(1, TestHost.Wait(SDK.Ping())["status"].AsInt);
+			server.Stop();
+			try
+			{
+				TestHost.Rejection(SDK.Ping());
+			}
+			finally
+			{
+				server.Start();
+			}
+		}
+
+		[Fact]
+		public void RequestToASilentServerIsRejectedAfterTheWorkspaceTimeout()
+		{
+			SaveSettings("requestTimeout", "1000");
+			server.Stop();
+			var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 3000);
+			silent.Start();
+			try
+			{
+				Exception caught = null;
+				DateTime sent = DateTime.UtcNow;
+				SDK.Ping().Catch(e => caught = e);
+				Assert.True(TestHost.Until(() => caught != null, 600));
+				Assert.InRange((DateTime.UtcNow - sent).TotalSeconds, 0.9, 4);
+			}
+			finally
+			{
+				silent.Stop();
+				server.Start();
+			}
 		}
 	}
 }

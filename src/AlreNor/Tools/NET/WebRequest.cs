@@ -63,7 +63,7 @@ namespace AlreNor.Tools.NET
         {
 	        using (var www = UnityWebRequest.Post(url, form))
 	        {
-		        www.timeout = requestTimeout;
+		        www.timeout = requestTimeout / 1000;
 		        yield return www.SendWebRequest();
 		        if ((www.isNetworkError || www.isHttpError))
 		        {
