@@ -200,13 +200,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 
             if (shouldPlayInter)
             {
-                return DisplayInterstitial(AdsLocation.END_GAMES).Then(shown => {
-                    if (shown)
-                    {
-                        MarkVideoAdsShown(ADS_TYPE.Interstitial, AdsLocation.END_GAMES);
-                    }
-                    return shown;
-                });
+                return DisplayInterstitial(AdsLocation.END_GAMES);
             }
 
             return Promise<bool>.Resolved(false);
