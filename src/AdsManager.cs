@@ -18,10 +18,7 @@ using AlreNor.Services.DevTools;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.ExternalServices.IAP;
-using AlreNor.Services.Gaming.AchievementManager;
 using AlreNor.Services.MetaGame.Rating;
-using AlreNor.Services.MetaGame.Referral;
-using AlreNor.Services.MetaGame.Referral.UI;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Services.Security;
 using AlreNor.Tools.Extensions;
@@ -267,6 +264,10 @@ public class AdsManager : MonoBehaviour
                     prm.Resolve(true);
 
                     GameManager.Instance.analyticsManager.BuyNoAds();
+                }
+                else
+                {
+                    prm.Resolve(false);
                 }
             }).Catch(e => 
             {

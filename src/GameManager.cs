@@ -91,8 +91,8 @@ public class GameManager : MonoBehaviour
                 Extensions.SetTimeScale(1);
                 if (!shown)
                     return;
-                uiManager.ShowEndGame();
                 analyticsManager.SendEnd(true);
+                uiManager.ShowEndGame();
             })
             .Catch((System.Exception err) =>
             {

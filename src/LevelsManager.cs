@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using AlreNor.Libs;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Attributes;
 using AlreNor.Tools.Extensions;
 using System;
 using DigitalRuby.Tween;

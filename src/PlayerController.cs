@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Sirenix.OdinInspector;
 using UnityEngine.EventSystems;
-using AlreNor.Services.GameTools.Easings;
+using static AlreNor.Services.GameTools.Easings;
 using Com.LuisPedroFonseca.ProCamera2D;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.ExternalServices.Ads;

@@ -11,7 +11,6 @@ using AlreNor.Services.DevTools;
 using AlreNor.Services.GameTools;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Tools.Extensions;
-using AlreNor.Tools.Miscellaneous;
 using UnityEngine;
 using UnityEngine.Purchasing;
 

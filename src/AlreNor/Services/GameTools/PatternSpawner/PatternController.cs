@@ -1,4 +1,3 @@
-using AlreNor.Tools.DesignPattern.NestedState;
 using UnityEngine;
 using RSG;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using AlreNor.Tools.DesignPattern.NestedState;
 using System.Collections.Generic;
 using RSG;
 using UnityEngine;

@@ -1,0 +1,7 @@
+namespace AlreNor.Services.GameTools.PatternSpawner
+{
+    public enum PICKER_TYPE
+    {
+        DIFFICULTY
+    }
+}
