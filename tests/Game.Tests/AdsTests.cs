@@ -26,13 +26,9 @@ namespace Game.Tests
 			Launch(keepSavedData: false);
 		}
 
-		// A new start of the app; the ad network's SDK starts over too (uninitialised, nothing filled, consent unknown).
 		static void Launch(bool keepSavedData)
 		{
 			TestHost.NewLaunch(keepSavedData);
-			typeof(MoPubAndroid).GetProperty("IsSdkInitialized").SetValue(null, false);
-			typeof(MoPubAndroid).GetProperty("CurrentConsentStatus").SetValue(null, MoPubBase.Consent.Status.Unknown);
-			((HashSet<string>)typeof(MoPubAndroid).GetField("FilledAdUnits", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			UnityAnalyticsSdk.Events.Clear();
 		}
 

@@ -107,6 +107,10 @@ namespace Game.Tests
 				if (content != null) Refill(value, content);
 				if (!field.IsInitOnly) field.SetValue(null, value);
 			}
+			// The ad network's SDK starts over too: uninitialised, nothing filled, consent unknown.
+			typeof(MoPubAndroid).GetProperty("IsSdkInitialized").SetValue(null, false);
+			typeof(MoPubAndroid).GetProperty("CurrentConsentStatus").SetValue(null, MoPubBase.Consent.Status.Unknown);
+			((HashSet<string>)typeof(MoPubAndroid).GetField("FilledAdUnits", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			// Singletons (a class's static instance of itself) are made anew.
 			foreach (var (field, value, content) in Launch)
 			{
