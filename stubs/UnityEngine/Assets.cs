@@ -168,10 +168,41 @@ namespace UnityEngine
 		}
 	}
 
-	// The host fills a bundle with AddAsset; nothing downloads one here (WWW.assetBundle is null).
+	// A bundle file here is a zip archive: each entry is an asset, found by its path or its bare name; PNG and JPEG
+	// entries load as Texture2D, an entry named AssetBundleManifest as the manifest. The host may also fill one with AddAsset.
 	public class AssetBundle : Object
 	{
 		readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+		// Null when the bytes are no zip archive.
+		internal static AssetBundle FromArchive(byte[] data)
+		{
+			AssetBundle bundle = new AssetBundle();
+			try
+			{
+				using (ZipArchive zip = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read))
+				{
+					foreach (ZipArchiveEntry entry in zip.Entries)
+					{
+						MemoryStream content = new MemoryStream();
+						using (Stream stream = entry.Open())
+							stream.CopyTo(content);
+						Texture2D texture = new Texture2D(1, 1);
+						Object asset = entry.Name == "AssetBundleManifest" ? new AssetBundleManifest() : texture.LoadImage(content.ToArray()) ? texture : null;
+						if (asset == null)
+							continue;
+						asset.name = Path.GetFileNameWithoutExtension(entry.Name);
+						bundle.AddAsset(entry.FullName, asset);
+						bundle.AddAsset(asset.name, asset);
+					}
+				}
+			}
+			catch (InvalidDataException)
+			{
+				return null;
+			}
+			return bundle;
+		}
 
 		public void AddAsset(string name, Object asset)
 		{
@@ -186,6 +217,15 @@ namespace UnityEngine
 		public T LoadAsset<T>(string name) where T : Object
 		{
 			return LoadAsset(name) as T;
+		}
+
+		// Done at once; the asset is null when the bundle has none of that name and type.
+		public AssetBundleRequest LoadAssetAsync(string name, Type type)
+		{
+			Object asset = LoadAsset(name);
+			AssetBundleRequest request = new AssetBundleRequest { asset = type.IsInstanceOfType(asset) ? asset : null };
+			request.SetDone();
+			return request;
 		}
 
 		public void Unload(bool unloadAllLoadedObjects)

@@ -83,8 +83,13 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 		public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
-		// No asset bundles are downloaded here.
-		public AssetBundle assetBundle { get { return null; } }
+		AssetBundle _assetBundle;
+
+		// The bundle the downloaded bytes hold (see AssetBundle), else null.
+		public AssetBundle assetBundle
+		{
+			get { return _assetBundle ?? (_assetBundle = error == null && bytes != null ? AssetBundle.FromArchive(bytes) : null); }
+		}
 
 		public Texture2D texture
 		{

@@ -25,7 +25,7 @@ namespace AlreNor.Services.CustomUserData
         static int _currentNbSet = 0;
         static DateTime _lastPushDateTime = DateTime.Now;
 
-        DataSave()
+        static DataSave()
         {
             TimePushEnabled = true;
             SetPushEnabled = true;
@@ -129,7 +129,7 @@ namespace AlreNor.Services.CustomUserData
                             }
                             DataCache.CacheJSONArray(CACHE_KEY, newJsonArray, -1L, TIME_UNIT.Milliseconds);
                         }
-                        _Instance._cachedData[key] = jsonData["custom_user_data"][key].ToString();
+                        _Instance._cachedData[key] = jsonData["custom_user_data"][key].AsString;
                         DataCache.CacheValue(_Instance.DataCacheKey(key), _Instance._cachedData[key], -1L, TIME_UNIT.Milliseconds);
                     }
                 }

@@ -294,6 +294,7 @@ namespace AlreNor.Services.DevTools
 				ASSET_BUNDLES[assetKey].Unload(true);
 				ASSET_BUNDLES.Remove(assetKey);
 			}
+			ASSET_BUNDLE_PROMISES.Remove(assetKey);
 			Caching.ClearAllCachedVersions(assetKey);
 		}
 

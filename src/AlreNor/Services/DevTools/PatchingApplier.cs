@@ -48,7 +48,7 @@ namespace AlreNor.Services.DevTools
 			var actualVersion = Application.version;
 			var lastSavedVersion = GetSavedVersion(initialVersion);
 
-			if(lastSavedVersion == actualVersion) return; //If lastSavedVersion == actualVersion, no need to go further : user has already apply all patches and there will be no new ones.
+			if(lastSavedVersion == actualVersion) { SaveActualVersion(); return; } //If lastSavedVersion == actualVersion, no need to go further : user has already apply all patches and there will be no new ones.
 
 			SaveActualVersion();
 			var neededVersionPatches = GetNeededVersionsPatch(patches.Keys.ToArray(), lastSavedVersion);
