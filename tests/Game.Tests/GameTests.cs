@@ -136,8 +136,8 @@ namespace Game.Tests
 			Assert.Equal("Level 21 / 30", UI.endText.text);
 			Assert.Equal(1, Sent("RATE_POPUP"));
 			Assert.Equal(1, Sent("END_GAME"));
+			Assert.True(TestHost.Until(() => Object.FindObjectOfType<SkinPopupManager>().animator.GetBool("Show")));
 			Assert.True(TestHost.Wait(AlreNor.Services.MetaGame.Shop.ShopController.GetProduct("skins", "skin_level_20")).IsOwned);
-			Assert.True(Object.FindObjectOfType<SkinPopupManager>().animator.GetBool("Show"));
 
 			Start(keepSavedData: true);
 			Assert.Equal(21, Game.levelManager.currentLevel);
@@ -164,6 +164,7 @@ namespace Game.Tests
 			Assert.True(TestHost.Until(() => UI.endGameCanvas.activeSelf));
 			Assert.Equal(2, Game.levelManager.currentLevel);
 			Assert.Equal("Rewarded", UnityAnalyticsSdk.Events.Single(e => e.name == "death item").data["name"]);
+			Assert.Equal(1, UnityAnalyticsSdk.Events.Single(e => e.name == "END_GAME").data["progression01"]);
 			Assert.True(TestHost.Until(() => tokens() == before + 1));
 		}
 
