@@ -97,10 +97,12 @@ namespace Example
 				return;
 			}
 			GameObject player = PlayerController.player.gameObject;
+			Collider2D playerCollider = player.GetComponent<Collider2D>();
 			if (collider.isTrigger)
 			{
 				player.SendMessage("OnTriggerEnter2D", collider);
 				player.SendMessage("OnTriggerStay2D", collider);
+				other.SendMessage("OnTriggerEnter2D", playerCollider);
 			}
 			else
 			{
@@ -114,6 +116,11 @@ namespace Example
 				};
 				player.SendMessage("OnCollisionEnter2D", collision);
 				player.SendMessage("OnCollisionStay2D", collision);
+				other.SendMessage("OnCollisionEnter2D", new Collision2D
+				{
+					collider = playerCollider,
+					contacts = new[] { new ContactPoint2D { point = collision.contacts[0].point, normal = Vector2.down } }
+				});
 			}
 			EngineHost.Step(FrameTime);
 		}

@@ -36,7 +36,7 @@ public class ColorChanger : MonoBehaviour
         if (alwaysActuallyUpdate)
         {
             int nextLevel = GameManager.Instance.levelManager.currentLevel - 1;
-            i = nextLevel / levelColors.Count % levelColors.Count;
+            i = nextLevel / NbLevelsToChange % levelColors.Count;
             if (i == selectedSkin)
                 return;
             selectedSkin = i;

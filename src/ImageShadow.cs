@@ -27,7 +27,7 @@ public class ImageShadow : MonoBehaviour
         transShadow.localRotation = Quaternion.identity;
         Vector3 localScale = new Vector3(1, 1, 1);
         for (Transform p = transShadow.transform; p != null; p = p.parent)
-            localScale.Multiply(p.localScale);
+            localScale = localScale.Multiply(p.localScale);
         transShadow.localScale = localScale;
         imgCaster = GetComponent<Image>();
         imgShadow = transShadow.gameObject.AddComponent<Image>();

@@ -1,7 +1,10 @@
 // Stand-in for the studio's game server: shop routes (catalogue with the user's ownership, buy, activate, use, unlock) over Data/shop_catalogue.json. Not the real backend.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace Backend
@@ -34,7 +37,11 @@ namespace Backend
 			State.ShopCatalogue = ReadData("shop_catalogue.json").AsObject();
 			foreach (JsonObject category in ShopCategories())
 				foreach (JsonNode product in category["products"].AsArray())
+				{
 					ServeIcon((string)product["icon_url"]);
+					foreach (KeyValuePair<string, JsonNode> asset in product["assets"]?.AsObject() ?? new JsonObject())
+						ServeSkinBundle((string)asset.Value["url"], (string)product["product_id"]);
+				}
 
 			Route("/shop/product/get/all/ownership", r => new JsonObject { ["products"] = CatalogueJson(r.NeedUser()) });
 			Route("/admin/shop/product/get/all", r => { r.NeedMember(); return new JsonObject { ["products"] = CatalogueJson(null) }; });
@@ -130,6 +137,37 @@ namespace Backend
 		{
 			int media = url == null ? -1 : url.IndexOf("/media/");
 			if (media >= 0) State.Media[url.Substring(media + "/media/".Length)] = BlankPng;
+		}
+
+		// A product's asset bundle (a zip archive, as the engine stand-in reads bundles): the game's skin scriptable
+		// with its two animator controllers and its falling sprite, all blank.
+		void ServeSkinBundle(string url, string productId)
+		{
+			int media = url == null ? -1 : url.IndexOf("/media/");
+			if (media < 0) return;
+			MemoryStream bundle = new MemoryStream();
+			using (ZipArchive zip = new ZipArchive(bundle, ZipArchiveMode.Create, true))
+			{
+				JsonObject scriptable = new JsonObject
+				{
+					["type"] = "PlayerSkinScriptable",
+					["name"] = productId,
+					["animatorController"] = productId,
+					["danceAnimatorController"] = productId + "_dance",
+					["fallingSprite"] = productId + "_falling"
+				};
+				AddEntry(zip, "assets/prefabs/players/scriptableskins/" + productId + ".asset", Encoding.UTF8.GetBytes(scriptable.ToJsonString()));
+				AddEntry(zip, productId + ".controller", new byte[0]);
+				AddEntry(zip, productId + "_dance.controller", new byte[0]);
+				AddEntry(zip, productId + "_falling.png", BlankPng);
+			}
+			State.Media[url.Substring(media + "/media/".Length)] = bundle.ToArray();
+		}
+
+		static void AddEntry(ZipArchive zip, string name, byte[] content)
+		{
+			using (Stream stream = zip.CreateEntry(name).Open())
+				stream.Write(content, 0, content.Length);
 		}
 
 		int Quantity(User user, string categoryId, string productId)

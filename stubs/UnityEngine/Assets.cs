@@ -3,6 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
 
 namespace UnityEngine
 {
@@ -169,7 +173,9 @@ namespace UnityEngine
 	}
 
 	// A bundle file here is a zip archive: each entry is an asset, found by its path or its bare name; PNG and JPEG
-	// entries load as Texture2D, an entry named AssetBundleManifest as the manifest. The host may also fill one with AddAsset.
+	// entries load as Texture2D, an entry named AssetBundleManifest as the manifest, a .controller entry as an animator
+	// controller, and a .asset entry (JSON: "type", then field values) as that ScriptableObject, whose fields that hold
+	// assets name other entries (a Sprite field takes the texture of that name). The host may also fill one with AddAsset.
 	public class AssetBundle : Object
 	{
 		readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
@@ -178,6 +184,7 @@ namespace UnityEngine
 		internal static AssetBundle FromArchive(byte[] data)
 		{
 			AssetBundle bundle = new AssetBundle();
+			List<KeyValuePair<ScriptableObject, JsonObject>> scriptables = new List<KeyValuePair<ScriptableObject, JsonObject>>();
 			try
 			{
 				using (ZipArchive zip = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read))
@@ -188,7 +195,10 @@ namespace UnityEngine
 						using (Stream stream = entry.Open())
 							stream.CopyTo(content);
 						Texture2D texture = new Texture2D(1, 1);
-						Object asset = entry.Name == "AssetBundleManifest" ? new AssetBundleManifest() : texture.LoadImage(content.ToArray()) ? texture : null;
+						Object asset = entry.Name == "AssetBundleManifest" ? new AssetBundleManifest()
+							: entry.Name.EndsWith(".controller") ? new RuntimeAnimatorController()
+							: entry.Name.EndsWith(".asset") ? ScriptableFromJson(Encoding.UTF8.GetString(content.ToArray()), scriptables)
+							: texture.LoadImage(content.ToArray()) ? texture : null;
 						if (asset == null)
 							continue;
 						asset.name = Path.GetFileNameWithoutExtension(entry.Name);
@@ -201,7 +211,35 @@ namespace UnityEngine
 			{
 				return null;
 			}
+			foreach (KeyValuePair<ScriptableObject, JsonObject> scriptable in scriptables)
+				bundle.SetFields(scriptable.Key, scriptable.Value);
 			return bundle;
+		}
+
+		static ScriptableObject ScriptableFromJson(string text, List<KeyValuePair<ScriptableObject, JsonObject>> scriptables)
+		{
+			JsonObject json = JsonNode.Parse(text).AsObject();
+			Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType((string)json["type"])).FirstOrDefault(t => t != null);
+			ScriptableObject scriptable = ScriptableObject.CreateInstance(type);
+			scriptables.Add(new KeyValuePair<ScriptableObject, JsonObject>(scriptable, json));
+			return scriptable;
+		}
+
+		// Once every entry is loaded: text fields take their text, asset fields the entry of that name.
+		void SetFields(ScriptableObject scriptable, JsonObject json)
+		{
+			foreach (KeyValuePair<string, JsonNode> field in json)
+			{
+				FieldInfo info = scriptable.GetType().GetField(field.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (info == null)
+					continue;
+				string value = (string)field.Value;
+				Object asset = LoadAsset(value);
+				if (info.FieldType == typeof(Sprite) && asset is Texture2D texture)
+					info.SetValue(scriptable, Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
+				else
+					info.SetValue(scriptable, info.FieldType == typeof(string) ? value : asset);
+			}
 		}
 
 		public void AddAsset(string name, Object asset)

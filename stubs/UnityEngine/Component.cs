@@ -59,7 +59,7 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		bool _disabled;
+		internal bool _disabled;
 		// OnEnable was sent and OnDisable not yet.
 		internal bool live;
 

@@ -237,6 +237,8 @@ namespace UnityEngine
 
 		static void CopyFields(object source, object target, Dictionary<object, object> map)
 		{
+			if (source is Behaviour enabledSource)
+				((Behaviour)target)._disabled = enabledSource._disabled;
 			for (Type t = source.GetType(); !IsEngineBase(t); t = t.BaseType)
 			{
 				bool engineType = t.Assembly == typeof(Object).Assembly;

@@ -305,9 +305,10 @@ namespace UnityEngine
 
 	public static class Handheld
 	{
-		// No device to vibrate here.
+		// No device to vibrate here: it prints that it would.
 		public static void Vibrate()
 		{
+			Console.WriteLine("Handheld: vibrate");
 		}
 	}
 

@@ -13,7 +13,7 @@ namespace UnityEngine
 	// What the host drives: one call is one frame.
 	public static class EngineHost
 	{
-		// One frame: time advances, Start for new scripts, Update, coroutines, LateUpdate,
+		// One frame: time advances, Start for new scripts, Update, coroutines, LateUpdate, rendering (image effects),
 		// WaitForEndOfFrame coroutines, due destroys, a scene load asked for in the frame, frameCount + 1.
 		public static void Step(float deltaTime = 1f / 60f)
 		{
@@ -32,6 +32,7 @@ namespace UnityEngine
 				Engine.RunMessage("Update");
 				Engine.RunCoroutines(false);
 				Engine.RunMessage("LateUpdate");
+				Engine.RenderCameras();
 				Engine.eofCounter++;
 				Engine.RunCoroutines(true);
 				Engine.RunDestroys();
@@ -376,6 +377,20 @@ namespace UnityEngine
 			{
 				if (mb.live && mb.started && !mb.destroyed)
 					Send(mb, name);
+			}
+		}
+
+		// Nothing is drawn, but the scripts on an enabled camera get OnRenderImage(source, destination) as image effects.
+		internal static void RenderCameras()
+		{
+			foreach (MonoBehaviour mb in behaviours.ToArray())
+			{
+				if (!mb.live || !mb.started || mb.destroyed)
+					continue;
+				Camera camera = mb.GetComponent<Camera>();
+				MethodInfo m = FindMethod(mb.GetType(), "OnRenderImage", 2);
+				if (camera != null && camera.enabled && m != null)
+					Call(mb, m, new object[] { new RenderTexture(), new RenderTexture() });
 			}
 		}
 

@@ -235,6 +235,14 @@ namespace UnityEngine.Timeline
 			return _clips;
 		}
 
+		// The editor's call: a new clip on the track, with a new asset of that type.
+		public TimelineClip CreateClip<T>() where T : PlayableAsset
+		{
+			TimelineClip clip = new TimelineClip { asset = ScriptableObject.CreateInstance(typeof(T)) };
+			_clips.Add(clip);
+			return clip;
+		}
+
 		public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
 		{
 			return Playable.Create(graph, inputCount);

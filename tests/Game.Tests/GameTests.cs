@@ -15,7 +15,7 @@ namespace Game.Tests
 {
 	// The game's jobs on the main scene the start builds, driven by the player's commands.
 	[Collection("Game")]
-	public class GameTests
+	public partial class GameTests
 	{
 		readonly BackendServer server;
 		readonly Commands player = new Commands(TextWriter.Null);

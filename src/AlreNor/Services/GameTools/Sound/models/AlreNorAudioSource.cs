@@ -66,7 +66,7 @@ namespace AlreNor.Services.GameTools.Sound.models {
                             Stop();
                         }
                     })
-                    .RunRepeat(-1, delay: 0.33f);
+                    .RunRepeat(-1, repeateRate: 0.33f);
             }
         }
 
