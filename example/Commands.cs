@@ -73,10 +73,17 @@ namespace Example
 			return !UnityEngine.Application.quitRequested;
 		}
 
-		// The onClick of the active button with that name.
+		// The onClick of the active button with that name; "name n" takes the n-th of that name, in the order `screen` lists them.
 		void Click(string name)
 		{
-			Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.enabled && b.interactable);
+			string[] parts = name.Split(' ');
+			int n;
+			if (parts.Length < 2 || !int.TryParse(parts[parts.Length - 1], out n))
+				n = 1;
+			else
+				name = string.Join(" ", parts, 0, parts.Length - 1);
+			Button button = UnityEngine.Object.FindObjectsOfType<Canvas>().SelectMany(c => Shown(c.transform)).OfType<Button>()
+				.Where(b => b.name == name && b.enabled && b.interactable).Skip(n - 1).FirstOrDefault();
 			if (button == null)
 			{
 				output.WriteLine("no active button " + name);
