@@ -64,10 +64,13 @@ namespace Example
 				case "screen":
 					Screen();
 					break;
+				case "type":
+					Type(argument);
+					break;
 				case "quit":
 					return false;
 				default:
-					output.WriteLine("commands: click <name>, press, release, key <KeyCode>, hit <name>, wait <seconds>, screen, quit");
+					output.WriteLine("commands: click <name>, press, release, key <KeyCode>, hit <name>, wait <seconds>, screen, type <name> <text>, quit");
 					break;
 			}
 			return !UnityEngine.Application.quitRequested;
@@ -135,6 +138,20 @@ namespace Example
 						output.WriteLine("  " + text.name + ": " + value);
 				}
 			}
+		}
+
+		// The player types into the active input field with that name: its text becomes the one given.
+		void Type(string argument)
+		{
+			string[] parts = (argument ?? "").Split(' ', 2);
+			InputField field = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.name == parts[0] && f.interactable);
+			if (field == null)
+			{
+				output.WriteLine("no active input field " + parts[0]);
+				return;
+			}
+			field.text = parts.Length > 1 ? parts[1] : "";
+			EngineHost.Step(FrameTime);
 		}
 
 		// The components of the active objects below a canvas.

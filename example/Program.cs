@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 
 namespace Example
 {
-	// The host's part of the engine: loads the main scene, runs the player loop at 60 frames a second and reads the
+	// The host's part of the engine: loads the main scene (or the scene named as the argument), runs the player loop at 60 frames a second and reads the
 	// player's commands from stdin between frames. The game's log goes to the console.
 	public static class Program
 	{
@@ -23,7 +23,7 @@ namespace Example
 			}) { IsBackground = true };
 
 			SceneBuilder.RegisterScenes();
-			SceneManager.LoadScene(SceneBuilder.MainScene);
+			SceneManager.LoadScene(args.Length > 0 ? args[0] : SceneBuilder.MainScene);
 			reader.Start();
 
 			Commands commands = new Commands(Console.Out);

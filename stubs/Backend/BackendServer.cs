@@ -40,6 +40,7 @@ namespace Backend
 			RegisterAchievementRoutes();
 			RegisterDailyRewardRoutes();
 			RegisterCrossPromotionRoutes();
+			RegisterHubRoutes();
 		}
 
 		// Hooks for the route files of the other parts, each in its own file.
@@ -48,6 +49,7 @@ namespace Backend
 		partial void RegisterAchievementRoutes();
 		partial void RegisterDailyRewardRoutes();
 		partial void RegisterCrossPromotionRoutes();
+		partial void RegisterHubRoutes();
 
 		// route is the path after the app slug, e.g. "/user/login"; the handler returns the answer's "data".
 		public void Route(string route, Func<Request, JsonObject> handler)
@@ -120,7 +122,7 @@ namespace Backend
 				byte[] bytes;
 				lock (State) State.Media.TryGetValue(path.Substring("/media/".Length), out bytes);
 				if (bytes == null) Write(context.Response, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
-				else Write(context.Response, 200, "image/png", bytes);
+				else Write(context.Response, 200, path.EndsWith(".mp4") ? "video/mp4" : "image/png", bytes);
 				Console.WriteLine(http.HttpMethod + " " + path + " " + (bytes == null ? 404 : 200));
 				return;
 			}

@@ -36,6 +36,15 @@ namespace Backend
 			return owner == null || owner == self;
 		}
 
+		// The slug, else the slug with the first number that makes it free.
+		string FreeSlug(string slug)
+		{
+			string free = slug;
+			for (int i = 2; !SlugFree(free, null); i++)
+				free = slug + i;
+			return free;
+		}
+
 		JsonObject CreateUser(Request r)
 		{
 			string mail = r.Require("mail");
@@ -61,7 +70,7 @@ namespace Backend
 			return SignIn(user, false, r);
 		}
 
-		// Finds the account bound to facebook_id, else the one with that mail, else creates one.
+		// Finds the account bound to facebook_id, else the one with that mail, else creates one; an account without a slug gets one from its names.
 		JsonObject LoginWithFacebook(Request r)
 		{
 			string facebookId = r.Require("facebook_id");
@@ -78,6 +87,7 @@ namespace Backend
 			user.LastName = user.LastName ?? r["lastname"];
 			user.Birthdate = user.Birthdate ?? r["birthdate"];
 			if (user.Gender == 0) user.Gender = r.Int("gender", 0);
+			if (user.Slug == null) user.Slug = FreeSlug(Slugify(user.FirstName + " " + user.LastName));
 			return SignIn(user, created, r);
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): init, app events, and login as a local stand-in user whose
-// fields the Graph call "me" returns. Recorded and printed. Not the real SDK.
+// fields the Graph call "me" returns, and whose friends who play the app "me/friends" lists. Recorded and printed. Not the real SDK.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,6 +71,13 @@ namespace Facebook.Unity
 			{ "location", new Dictionary<string, object> { { "id", "100000000000002" }, { "name", "Local" } } }
 		};
 
+		// The stand-in user's friends who play the app.
+		private static readonly Dictionary<string, object>[] friends =
+		{
+			new Dictionary<string, object> { { "id", "100000000000003" }, { "name", "Ann Lee" } },
+			new Dictionary<string, object> { { "id", "100000000000004" }, { "name", "Bob Stone" } }
+		};
+
 		private static AccessToken token;
 
 		// Every app event received, with a copy of its parameters.
@@ -122,7 +129,8 @@ namespace Facebook.Unity
 			Debug.Log("[Facebook] LogOut");
 		}
 
-		// Answers "me" (with an optional "fields=" list) with the stand-in user's fields as JSON text.
+		// Answers "me" (with an optional "fields=" list) with the stand-in user's fields as JSON text, and "me/friends" with
+		// {data: [{id, name}], summary: {total_count}} in one page.
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
 			Debug.Log("[Facebook] API " + method + " " + query);
@@ -131,6 +139,11 @@ namespace Facebook.Unity
 			if (!IsLoggedIn)
 			{
 				result.Error = "Not logged in";
+			}
+			else if (parts[0].Trim('/') == "me/friends")
+			{
+				result.ResultDictionary = new Dictionary<string, object> { { "data", friends }, { "summary", new Dictionary<string, object> { { "total_count", friends.Length } } } };
+				result.RawResult = JsonSerializer.Serialize(result.ResultDictionary);
 			}
 			else if (parts[0].Trim('/') != "me")
 			{

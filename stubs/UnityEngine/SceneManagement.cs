@@ -117,6 +117,17 @@ namespace UnityEngine.SceneManagement
 			return new Scene(CurrentScene);
 		}
 
+		public static int sceneCount
+		{
+			get { return Loaded.Count; }
+		}
+
+		// In load order.
+		public static Scene GetSceneAt(int index)
+		{
+			return new Scene(Loaded[index]);
+		}
+
 		public static Scene GetSceneByName(string name)
 		{
 			foreach (SceneData s in Loaded)

@@ -101,7 +101,7 @@ namespace AlreNor.Hub
         {
             if (stack >= 1)
             {
-                stack--;
+                stack = 0;
                 SwitchPage(0);
                 return;
             }

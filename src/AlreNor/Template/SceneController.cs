@@ -4,15 +4,8 @@
  * Open. Close plays the Close trigger and destroys this object 0.7 seconds later.
  */
 using AlreNor.Hub;
-using AlreNor.Hub.Data;
-using AlreNor.Hub.Interfaces;
-using AlreNor.Services.IO.Api;
-using AlreNor.Services.Universe;
 using AlreNor.Template;
-using AlreNor.Tools.Data;
-using AlreNor.Tools.Services;
 using AlreNor.Tools.Unity;
-using AlreNor.Universe;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RSG;

@@ -1,9 +1,8 @@
 /*
- * Loads the AlreNorHUB scene additively on Start, keeping the current scene loaded. It looks that
- * scene up once loading completes.
+ * Loads the AlreNorHUB scene additively on Start, keeping the current scene loaded. Once loading
+ * completes, the scene's controller is started (ASceneController.LoadSceneAsync).
  */
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace AlreNor.Template
 {
@@ -11,11 +10,7 @@ namespace AlreNor.Template
 
         private void Start()
         {
-            SceneManager.LoadSceneAsync("AlreNorHUB", LoadSceneMode.Additive).completed += (res) =>
-            {
-                var scene = SceneManager.GetSceneByName("AlreNorHUB");
-                var rootNodeCanvas = scene.GetRootGameObjects()[0].transform;
-            };
+            ASceneController.LoadSceneAsync("AlreNorHUB");
         }
     }
 }

@@ -40,10 +40,30 @@ namespace UnityEngine.UI
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
 	}
 
+	// Setting text shows it in textComponent and, when it changes, raises onValueChanged (the player typing, or code).
 	public class InputField : Selectable
 	{
-		public string text = "";
+		public class OnChangeEvent : UnityEvent
+		{
+		}
+
+		string _text = "";
 		public Text textComponent;
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+
+		public string text
+		{
+			get { return _text; }
+			set
+			{
+				string old = _text;
+				_text = value ?? "";
+				if (textComponent != null)
+					textComponent.text = _text;
+				if (old != _text)
+					onValueChanged.Invoke();
+			}
+		}
 	}
 
 	public class RectOffset

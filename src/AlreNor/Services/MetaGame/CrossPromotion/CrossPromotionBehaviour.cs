@@ -80,7 +80,7 @@ namespace AlreNor.Services.MetaGame.CrossPromotion
                 {"TYPE", _promotion.AdsType }
             }, AnalyticsCenter.PROVIDERS.UNITY | AnalyticsCenter.PROVIDERS.FACEBOOK | AnalyticsCenter.PROVIDERS.WEB_GL | AnalyticsCenter.PROVIDERS.ANSWERS | AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
 
-            Application.OpenURL(URL);
+            UnityEngine.Application.OpenURL(URL);
         }
 
         protected abstract void DisplayAds(CrossPromotionModel promotion);

@@ -1,3 +1,4 @@
+using AlreNor.Tools.Extensions;
 using UnityEngine;
 
 namespace AlreNor.Services.MetaGame.CrossPromotion
