@@ -55,7 +55,7 @@ namespace Example
 		public static void BuildHubScene(bool landscape)
 		{
 			GameObject templates = EngineHost.CreatePrefab("HubTemplates");
-			GameObject root = Root(landscape ? "HubLandscape" : "Hub");
+			GameObject root = Root(landscape ? "HubLandscape" : "HubPortrait");
 			SceneController scene = root.AddComponent<SceneController>();
 			Camera camera = Child(root, "HubCamera").AddComponent<Camera>();
 			GameObject canvas = Child(root, "HubCanvas");
