@@ -27,7 +27,7 @@ namespace Backend
 			Route("/user/friends/import/facebook", ImportFacebookFriends);
 		}
 
-		// {rank: {rank_id, ranks: [{position, score, user}], mine}}: the players with a score, best first, at most the rank's size.
+		// {rank: {ranks: [{position, score, user}], mine}}: the players with a score, best first, at most the rank's size.
 		// Global: the signed-in players and the caller; friends: the caller and the friends. mine is the caller, after the last when without a score.
 		JsonObject Rank(Request r, bool friends)
 		{
@@ -48,7 +48,6 @@ namespace Backend
 			{
 				["rank"] = new JsonObject
 				{
-					["rank_id"] = rankId,
 					["ranks"] = ranks,
 					["mine"] = RankEntry(caller, mine < 0 ? ranked.Count + 1 : mine + 1, achievement)
 				}

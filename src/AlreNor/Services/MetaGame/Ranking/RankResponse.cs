@@ -8,13 +8,11 @@ namespace AlreNor.Services.MetaGame.Ranking
     /// </summary>
     public class RankResponse : JSONBasedClass
     {
-        public string RankId { get; private set; }
         public List<RankEntry> Ranks { get; private set; }
         public RankEntry Mine { get; private set; }
 
         public override void Init(JSONObject json)
         {
-            RankId = json["rank_id"];
             Ranks = new List<RankEntry>();
             foreach (JSONNode node in json["ranks"].Children)
             {
@@ -35,7 +33,6 @@ namespace AlreNor.Services.MetaGame.Ranking
             }
             return new JSONObject
             {
-                { "rank_id", RankId },
                 { "ranks", ranks },
                 { "mine", Mine.ToJSON() }
             };
