@@ -147,7 +147,7 @@ namespace AlreNor
         }
 
         /// <summary>
-        /// Posts an empty JSON object with a timeout argument of 5000 as a reachability check.
+        /// Posts an empty JSON object to the workspace's URL, with the workspace's request timeout, as a reachability check.
         /// </summary>
         public static IPromise<JSONNode> Ping()
         {

@@ -12,8 +12,6 @@ namespace Backend
 		public List<OwnedChest> ShopChests { get; } = new List<OwnedChest>();
 		// Milliseconds since the epoch of the last free chest; 0 when never.
 		public long FreeChestClaimedAt { get; set; }
-		// Action tokens already spent to open a chest at once.
-		public HashSet<string> ChestTokens { get; } = new HashSet<string>();
 	}
 
 	public class OwnedChest
@@ -30,6 +28,8 @@ namespace Backend
 	public partial class BackendServer
 	{
 		const long FreeChestDelay = 24 * 3600 * 1000L;
+		// The action_id of the tokens /signed/ads/reward/video/create records for a watched rewarded ad.
+		const string AD_REWARD_ACTION = "DISPLAY_REWARDED";
 
 		partial void RegisterChestRoutes()
 		{
@@ -132,7 +132,7 @@ namespace Backend
 			return new JsonObject { ["chests"] = ChestsJson(user) };
 		}
 
-		// Opens an activated chest whose time is over, or any chest at once with an unspent action_token; draws its products. {chest, chests}
+		// Opens an activated chest whose time is over, or any chest at once with the token of a rewarded ad the user watched (each once); draws its products. {chest, chests}
 		JsonObject OpenChest(Request r)
 		{
 			User user = r.NeedUser();
@@ -140,10 +140,7 @@ namespace Backend
 			if (chest.Content != null) throw new ApiError(ApiError.ALREADY_OPERATED, "This chest is already open");
 			JsonObject product = ShopProduct(ShopCategory("chests"), chest.ProductId);
 			string token = r["action_token"];
-			if (token != null)
-			{
-				if (!user.ChestTokens.Add(token)) throw new ApiError(ApiError.ALREADY_OPERATED, "This action token was already used");
-			}
+			if (token != null) TakeActionToken(user, token, AD_REWARD_ACTION);
 			else if (chest.ActivationId == null || Now() < chest.ActivatedAt + 1000L * ((int?)product["activationTime"] ?? 0))
 				throw new ApiError(ApiError.UNKNOWN_ERROR, "This chest is not ready");
 			chest.Content = DrawChest(product);

@@ -76,7 +76,8 @@ namespace Backend
 			return new JsonObject { ["should_restore"] = missed, ["should_claim"] = DailyRewardTokens(user).Any(), ["action_token"] = token.DeepClone() };
 		}
 
-		// Pays nothing (no wallet here) but checks the currency has a price; moves the strike start by the days missed.
+		// Pays nothing (no wallet here) but checks the currency has a price; an in-app purchase answers unpaid, as the
+		// billing stand-in does. Moves the strike start by the days missed.
 		JsonObject RestoreDailyRewards(Request r)
 		{
 			User user = r.NeedUser();
@@ -84,6 +85,7 @@ namespace Backend
 			string type = r.Require("restore_type");
 			if (config["restore_price"]?[type] == null) throw new ApiError(ApiError.UNKNOWN_ERROR, "No restore price in " + type);
 			if (!MissedDailyReward(user)) throw new ApiError(ApiError.ALREADY_OPERATED, "Nothing to restore");
+			if (type == "iap") throw new ApiError(ApiError.UNKNOWN_ERROR, "Purchase failed: unpaid");
 			int missed = (DateTime.Now.Date - Day(user.LastCheckin)).Days - 1;
 			user.DailyRewardStrikeStart = new DateTimeOffset(DateTimeOffset.FromUnixTimeMilliseconds(user.DailyRewardStrikeStart).LocalDateTime.AddDays(missed)).ToUnixTimeMilliseconds();
 			return new JsonObject { ["action_token"] = TodaysDailyReward(user, config).DeepClone() };

@@ -115,6 +115,9 @@ namespace Game.Tests
 			DaysLater(2, 2);
 			Assert.Equal(Week(CLAIMABLE, MISSED), States());
 
+			// The store answers an in-app purchase unpaid: nothing restored.
+			Assert.IsType<AlreNor.Services.DevTools.Request.AlreNorError>(TestHost.Rejection(DailyRewardController.Restore(CURRENCY.IAP)));
+			Assert.True(DailyRewardController.ShouldRestore());
 			Assert.Equal("DAILY_REWARD", TestHost.Wait(DailyRewardController.Restore(CURRENCY.COINS)).action_id);
 			Assert.False(DailyRewardController.ShouldRestore());
 			Assert.Equal(Week(CLAIMABLE, CLAIMABLE), States(true));

@@ -284,6 +284,7 @@ namespace Game.Tests
 		{
 			List<string> received = new List<string>();
 			ComponentListenerRef hud = new GameObject("hud").AddComponent<ComponentListenerRef>();
+			hud.OnDisposeMethod = () => received.Add("hud disposed");
 			int plain = EventDispatcher.Listen<int>(new ListenerRef(), "score", value => received.Add("plain " + value));
 			EventDispatcher.Listen<int>(hud, "score", value => received.Add("hud " + value), value => value > 0);
 			EventDispatcher.Trigger("score", 2);
@@ -293,7 +294,8 @@ namespace Game.Tests
 			EventDispatcher.Trigger("score", 3);
 			Assert.Equal(1, EventDispatcher.Unlisten("score", plain));
 			EventDispatcher.Trigger("score", 4);
-			Assert.Equal(new[] { "plain 2", "hud 2", "plain -1", "plain 3" }, received);
+			hud.Dispose();
+			Assert.Equal(new[] { "plain 2", "hud 2", "plain -1", "hud disposed", "plain 3" }, received);
 
 			StateManager states = new StateManager();
 			CountingState menu = new CountingState(), game = new CountingState();

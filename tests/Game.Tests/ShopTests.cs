@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using AlreNor;
+using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.ExternalServices.IAP;
 using AlreNor.Services.GamingCloud;
@@ -248,7 +249,13 @@ namespace Game.Tests
 			var opened = TestHost.Wait(ChestController.OpenOne(free));
 			Assert.NotEmpty(opened.Products);
 			var golden = TestHost.Wait(ChestController.GetMine()).Single(chest => chest.ProductId == "golden_chest");
-			Assert.NotEmpty(TestHost.Wait(ChestController.AccelerateOne(golden, "token-1")).Single(chest => chest.ProductId == "golden_chest").Products);
+			// Accelerated with the token of a rewarded ad, once the server has recorded it.
+			Example.SceneBuilder.AdsProvider();
+			AdsCenter.Init(0, 30, 3);
+			Assert.True(TestHost.Until(() => AdsCenter.Instance.IsRewardedReady));
+			string token = TestHost.Wait(AdsCenter.Instance.DisplayRewarded()).action_token;
+			Assert.True(TestHost.Until(() => { lock (server.State) return user.ActionTokens.ContainsKey(token); }));
+			Assert.NotEmpty(TestHost.Wait(ChestController.AccelerateOne(golden, token)).Single(chest => chest.ProductId == "golden_chest").Products);
 
 			TestHost.Wait(ChestController.ClaimOne(opened));
 			Assert.Equal(new[] { "golden_chest" }, TestHost.Wait(ChestController.GetMine()).Select(chest => chest.ProductId));

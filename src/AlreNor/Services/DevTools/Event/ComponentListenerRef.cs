@@ -14,7 +14,7 @@ namespace AlreNor.Services.DevTools.Event
 
         public void Dispose()
         {
-            _listenerRef.Dispose();
+            Dispose(true);
         }
 
         public bool IsDisposed()
@@ -24,6 +24,7 @@ namespace AlreNor.Services.DevTools.Event
 
         public void Dispose(bool disposing)
         {
+            if (disposing && !_listenerRef.IsDisposed()) OnDispose();
             _listenerRef.Dispose(disposing);
         }
 

@@ -45,6 +45,11 @@ namespace AlreNor.Services.ExternalServices.Analytics
 
         private static string EVENTS_CACHEKEY = "EVENTS_CACHEKEY";
 
+        private static string START_GAME = "START_GAME";
+        private static string END_GAME = "END_GAME";
+        private static string EARNED_RESOURCES = "EARNED_RESOURCES";
+        private static string SPENT_RESOURCES = "SPENT_RESOURCES";
+
         public static void StartGame(GAME_TYPE gameType, int stage = -1, string skinName = null)
         {
             // unscaledTime ignores Time.timeScale, so time spent paused through timeScale still
