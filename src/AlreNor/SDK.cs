@@ -98,7 +98,8 @@ namespace AlreNor
             }
 
             // The promise this handler returns is dropped. It only logs and clears _initPromise so
-            // the next Init starts over.
+            // the next Init starts over; a chain already rejected runs it at once, so the chain is kept here.
+            var initPromise = _initPromise;
             _initPromise.Catch(error =>
             {
                 UnityEngine.Debug.Log(error);
@@ -108,7 +109,7 @@ namespace AlreNor
                 return Promise<LoginResponse>.Rejected(error);
             });
 
-            return _initPromise;
+            return initPromise;
         }
 
         public static IPromise<bool> InitServices()
@@ -120,13 +121,13 @@ namespace AlreNor
                 UnityEngine.Debug.LogError(error);
             });
 
-            // When the call above left _initPromise set, this returns at once through the first
-            // check in Init, so loading starts without waiting for sign-in. A failure becomes
-            // InvalidResponse and loading still goes on.
-            return Init(false)
+            // This waits on the sign-in chain the call above started (Init(false) would return at
+            // once), so loading starts after sign-in. A failure becomes InvalidResponse and loading
+            // still goes on.
+            return Init()
                 .Catch(error =>
                 {
-                    UnityEngine.Debug.Log("Failed to init the SDK without account create");
+                    UnityEngine.Debug.Log("Failed to init the SDK before loading the services");
                     UnityEngine.Debug.LogError(error);
 
                     return Promise<LoginResponse>.Resolved(LoginResponse.InvalidResponse);
@@ -137,7 +138,7 @@ namespace AlreNor
                     // Achievements load only when ModulesConfig has an achievements entry, and
                     // otherwise null is passed on. Later steps ignore their input, and a rejection
                     // there reaches the caller.
-                    return (application.ModulesConfig["achievements"] == null) ? Promise<Services.MetaGame.Achievements.Model.AchievementsCatalogue>.Resolved(null) :
+                    return (!application.ModulesConfig.ContainsKey("achievements")) ? Promise<Services.MetaGame.Achievements.Model.AchievementsCatalogue>.Resolved(null) :
                         Services.MetaGame.Achievements.AchievementsController.GetAll();
                 })
                 .Then(achievements => ShopController.GetCatalogue())

@@ -136,6 +136,11 @@ namespace Game.Tests
 			Assert.Equal(WorkspaceSettings.ENVIRONMENT.LOCAL, settings.Environment);
 			Assert.Equal("http://127.0.0.1:3000", settings.GetUrl());
 			Assert.Equal(WorkspaceSettings.ENVIRONMENT.LOCAL, WorkspaceSettings.GetEnvironment());
+			// The admin tools run in the macOS editor: stage and production are reached over https there too.
+			UnityEngine.Application.platform = RuntimePlatform.OSXEditor;
+			string stage = settings.GetUrl(WorkspaceSettings.ENVIRONMENT.STAGE);
+			UnityEngine.Application.platform = RuntimePlatform.Android;
+			Assert.Equal("https://stage.api.gamebackend.example", stage);
 		}
 	}
 }

@@ -61,6 +61,9 @@ namespace Game.Tests
 		[Fact]
 		public void SignInAtStartCreatesThenReusesAnAnonymousAccount()
 		{
+			// An application record without modules: nothing to load for them, the start goes on.
+			string file = Path.Combine(UnityEngine.Application.streamingAssetsPath, "LOCAL_application.json");
+			File.WriteAllText(file, File.ReadAllText(file).Replace("\"modules\"", "\"unused\""));
 			Assert.True(TestHost.Wait(SDK.InitServices()));
 			SignIn();
 			string first = Session.Instance.Id;
@@ -77,11 +80,15 @@ namespace Game.Tests
 		[Fact]
 		public void RefusedTokenAtNextStartGivesANewAnonymousAccount()
 		{
+			Assert.True(TestHost.Wait(SDK.InitServices()));
 			SignIn();
 			string first = Session.Instance.Id;
 			lock (server.State) server.State.Users[first].Tokens.Clear();
 
 			TestHost.NewLaunch(keepSavedData: true);
+			// The services load after the start's sign-in, though all they read is cached.
+			Assert.True(TestHost.Wait(SDK.InitServices()));
+			Assert.NotEqual(first, Session.Instance.Id);
 			SignIn();
 			Assert.NotEqual(first, Session.Instance.Id);
 			Assert.True(ServerUser(Session.Instance.Id).IsAnonymous);

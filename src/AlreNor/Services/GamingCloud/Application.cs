@@ -51,7 +51,7 @@ namespace AlreNor.Services.GamingCloud
 
             this.ModulesConfig.Clear();
 
-            foreach (string name in json["modules"].AsObject.Keys)
+            foreach (string name in json["modules"].Keys)
             {
                 ModulesConfig[name] = json["modules"].AsObject[name].AsObject;
             }

@@ -155,8 +155,7 @@ namespace AlreNor.Services.GamingCloud
 
         public string GetUrl(ENVIRONMENT? environment = null)
         {   
-            bool isHttps = UnityEngine.Application.platform != RuntimePlatform.OSXEditor;
-            string url = isHttps ? "https://" : "http://";
+            string url = "https://";
 
             if (!environment.HasValue)
                 environment = this.Environment;
