@@ -9,6 +9,7 @@ using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.EventListener;
 using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.ExternalServices.IAP;
+using AlreNor.Tools.Extensions;
 using Facebook.Unity;
 using GameAnalyticsSDK;
 using UnityEngine;
@@ -105,6 +106,11 @@ namespace Game.Tests
 			DataCache.CacheJSONObject("ABTestGroup", new JSONObject().Add("swing_speed_test", 1 - group), keepOnLogout: true);
 			TestHost.NewLaunch(keepSavedData: true);
 			Assert.Equal(speeds[1 - group], TestHost.Wait(ABTesting.GetMyConfig("swing_speed_test"))["swing_speed"]["value"].AsFloat);
+
+			// A configuration's plain values reach the analytics as they are.
+			DataCache.CacheList("LiveOps", new List<JSONObjectClass> { JSON.Parse("{\"tip_test\":{\"GROUP\":0,\"CONFIGS\":[{\"tip\":\"swing\"}]}}").AsObject.ConvertInto<JSONObjectClass>() });
+			TestHost.Wait(ABTesting.GetMyConfig("tip_test"));
+			Assert.Equal("swing", ((JSONNode)Unity("ABTEST_tip_test")["tip"]).AsString);
 		}
 
 		[Fact]

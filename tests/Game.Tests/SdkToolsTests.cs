@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using AlreNor;
 using AlreNor.Libs.JSON;
@@ -123,6 +124,12 @@ namespace Game.Tests
 			Assert.True(first == null);
 			Assert.Equal(5, TestHost.Wait(Media.GetAssetBundle(url + "v2")).LoadAsset<Texture2D>("hero").width);
 			Assert.Equal("v2", DataCache.GetJSONObject("ASSET_VERSIONS_CACHE_KEY")[key].AsString);
+
+			// A bundle that failed to come is asked for again.
+			string hats = server.Prefix + "media/bundles/hats/h1";
+			TestHost.Rejection(Media.GetAssetBundle(hats));
+			Serve("bundles/hats/h1", Bundle("hero.png", Png(2, 2)));
+			Assert.Equal(2, TestHost.Wait(Media.GetAssetBundle(hats)).LoadAsset<Texture2D>("hero").width);
 		}
 
 		// A cached sprite of another version is served at once while the asked version downloads and replaces it.
@@ -167,6 +174,12 @@ namespace Game.Tests
 			Assert.Equal("en", LanguageConverter.GetSystemLanguageFormatedForBack());
 			Assert.Equal("Profile", LocalizedTranslate.GetLocalized("Profil"));
 			Assert.Equal("Shop", LocalizedTranslate.GetLocalized("Shop", "fr"));
+
+			// From a backend route instead, nested keys joined by "_".
+			TestHost.NewLaunch();
+			server.Route("/translations", r => JsonNode.Parse("{\"Hub\":{\"Menu\":{\"Login\":{\"fr\":\"Connexion\"}}}}").AsObject());
+			LocalizedTranslate.Init(server.Prefix + "api/translations");
+			Assert.True(TestHost.Until(() => LocalizedTranslate.GetLocalized("Hub_Menu_Login", "fr") == "Connexion"));
 		}
 
 		[Fact]

@@ -55,7 +55,7 @@ namespace AlreNor.Services.DevTools
 
                 var analyticsParams = new Dictionary<string, object>();
                 foreach(var configKey in config.Keys)
-                    analyticsParams.Add(configKey, config[configKey].AsObject);
+                    analyticsParams.Add(configKey, config[configKey]);
 
                 var newCachedAbGroup = new JSONObject();
                 foreach(var testGroup in Instance.AbGroups)

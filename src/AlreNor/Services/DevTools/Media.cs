@@ -239,7 +239,9 @@ namespace AlreNor.Services.DevTools
 						if (!cachedFromInternet) CacheAssetBundle(assetKey, assetId, assetBundle);
 						return Promise<AssetBundle>.Resolved(assetBundle);
 					}).Catch(error => internetPromise ?? getFromInternet());
-			return ASSET_BUNDLE_PROMISES[assetKey];
+			var assetBundlePromise = ASSET_BUNDLE_PROMISES[assetKey];
+			assetBundlePromise.Catch(error => { ASSET_BUNDLE_PROMISES.Remove(assetKey); });
+			return assetBundlePromise;
 		}
 
 		private static IPromise<AssetBundle> DownloadAssetBundle(string url, string assetId)

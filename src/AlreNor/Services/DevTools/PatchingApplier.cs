@@ -18,7 +18,7 @@ namespace AlreNor.Services.DevTools
 
 		public static void RegisterPatch(string version, Action patch)
 		{
-			if (registeredPatches.ContainsKey(version)) Debug.LogWarning(PATCH_ALREADY_EXIST);
+			if (registeredPatches.ContainsKey(version)) { Debug.LogWarning(PATCH_ALREADY_EXIST); return; }
 			registeredPatches.Add(version, patch);
 		}
 

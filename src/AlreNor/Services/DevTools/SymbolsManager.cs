@@ -114,11 +114,13 @@ namespace AlreNor.Services.DevTools
         public void AddIndependentSymbol(string symbol)
         {
             AffectIndependentSymbol(symbol, true);
+            Save();
         }
 
         public void RemoveIndependentSymbol(string symbol)
         {
             AffectIndependentSymbol(symbol, false);
+            Save();
         }
 
         public void AddIndependentSymbols(IEnumerable<string> symbols)

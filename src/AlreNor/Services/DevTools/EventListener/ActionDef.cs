@@ -24,7 +24,7 @@ namespace AlreNor.Services.DevTools.EventListener
         }
         
         internal ActionDef(Action<T> action, Func<T, bool> filter = null) : this((newValue, oldValue) => action(newValue),
-            (newValue, oldValue) => filter(newValue))
+            filter == null ? null : (Func<T, T, bool>)((newValue, oldValue) => filter(newValue)))
         {
         }
 

@@ -27,7 +27,7 @@ namespace AlreNor.Services.DevTools.Language
             _routeToBack = route;
             _translates = new Dictionary<string, WordTranslation>();            
 
-            LoadBack(null)
+            LoadBack(route)
                 .Then(res =>
                 {
                     if (!res)
@@ -98,6 +98,11 @@ namespace AlreNor.Services.DevTools.Language
                     _translates.Clear();
                     FillDictionary(response.Data);
                     return true;
+                })
+                .Catch(error =>
+                {
+                    _backfailed = true;
+                    return false;
                 });
         }
 
@@ -106,14 +111,14 @@ namespace AlreNor.Services.DevTools.Language
             foreach (string key in js.Keys)
             {
                 JSONObject tmp = js[key].AsObject;
+                string saveKey = (string.IsNullOrEmpty(upperKey) ? string.Empty : upperKey + "_") + key;
 
                 if (tmp[0].IsObject)
                 {
-                    FillDictionary(tmp, key);
+                    FillDictionary(tmp, saveKey);
                     continue;
                 }
 
-                string saveKey = (string.IsNullOrEmpty(upperKey) ? string.Empty : upperKey + "_") + key;
                 _translates.Add(saveKey, new WordTranslation(tmp));
             }
         }

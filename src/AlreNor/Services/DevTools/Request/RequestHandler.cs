@@ -139,7 +139,7 @@ namespace AlreNor.Services.DevTools.Request
 			List<IPromise<APIResponse>> promises = new List<IPromise<APIResponse>>();
 			if (WorkspaceSettings.GetEnvironment() != WorkspaceSettings.ENVIRONMENT.LOCAL)
 			{
-				promises.Add(PostAsAdmin(route, parameters, useAppSlug, noCredentials, file,
+				promises.Add(PostAsAdmin(route, parameters != null ? JSONNode.Parse(parameters.ToString()).AsObject : null, useAppSlug, noCredentials, file,
 					WorkspaceSettings.ENVIRONMENT.PRODUCTION).Then(result =>
 				{
 					dictionaryAPIResponse.Add(WorkspaceSettings.ENVIRONMENT.PRODUCTION,result);
