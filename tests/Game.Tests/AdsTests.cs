@@ -88,6 +88,14 @@ namespace Game.Tests
 			TestHost.Rejection(closed);
 			Assert.True(TestHost.Until(() => canvas.childCount == 0));
 			Assert.Equal(3, Sent("GDPR custom popup"));
+
+			// A platform set inactive starts, and its loads are refused.
+			Launch(keepSavedData: false);
+			MoPubProvider inactive = SceneBuilder.AdsProvider();
+			SceneBuilder.Set(inactive, "androidPhone.isActive", false);
+			SceneBuilder.Set(inactive, "androidTablet.isActive", false);
+			AdsCenter.Init();
+			Assert.IsType<InactivePlatformException>(TestHost.Rejection(AdsCenter.Instance.LoadRewarded()));
 		}
 
 		[Fact]
@@ -110,7 +118,14 @@ namespace Game.Tests
 			// Dismissed: the next one is requested at once, so it is not ready on the same frame.
 			Assert.False(ads.IsInterstitialReady);
 			Assert.False(TestHost.Wait(ads.DisplayInterstitial()));
-			Assert.True(TestHost.Until(() => ads.IsInterstitialReady));
+			Assert.True(TestHost.Until(() => ads.IsInterstitialReady && ads.IsRewardedReady));
+
+			// Expired ads are no longer ready, and the next loads request new ones.
+			Raise("OnInterstitialExpiredEvent", "INTER_ID");
+			Raise("OnRewardedVideoExpiredEvent", "REWARDED_ID");
+			Assert.False(ads.IsInterstitialReady || ads.IsRewardedReady);
+			Assert.True(TestHost.Wait(ads.LoadInterstitial()) && TestHost.Wait(ads.LoadRewarded()));
+			Assert.True(ads.IsInterstitialReady && ads.IsRewardedReady);
 		}
 
 		[Fact]
@@ -176,6 +191,7 @@ namespace Game.Tests
 			AdsCenter ads = StartAds();
 			ActionToken token = TestHost.Wait(ads.DisplayRewarded(AdsCenter.AdsLocation.SKIN));
 			Assert.Equal("DISPLAY_REWARDED", (string)token.ToJSON()["action_id"]);
+			Assert.InRange(DateTimeOffset.Now.ToUnixTimeSeconds() - token.date, 0, 60);
 			Assert.Equal(1, Sent("shown Rewarded"));
 			Assert.True(TestHost.Until(() => { lock (server.State) return server.State.Users.Values.Any(user => user.ActionTokens.ContainsKey(token.action_token)); }));
 
@@ -187,6 +203,22 @@ namespace Game.Tests
 			Raise("OnRewardedVideoClosedEvent", "REWARDED_ID");
 			Assert.Null(TestHost.Wait(closedEarly));
 			Assert.Equal(1, Sent("shown Rewarded"));
+
+			// Not ready, with a loading screen: it loads, plays, and answers the token.
+			AdsCenter.SetLoadingScreen(new GameObject("Loading"), null);
+			Assert.False(ads.IsRewardedReady);
+			Assert.NotNull(TestHost.Wait(ads.DisplayRewarded()));
+			Assert.Equal(2, Sent("shown Rewarded"));
+
+			// Leaving the app through the ad, then the reward and the close: the token is answered.
+			Assert.True(TestHost.Until(() => ads.IsRewardedReady));
+			var leftApp = ads.DisplayRewarded();
+			EngineHost.Step();
+			DropPendingAnswers();
+			Raise("OnRewardedVideoLeavingApplicationEvent", "REWARDED_ID");
+			Raise("OnRewardedVideoReceivedRewardEvent", "REWARDED_ID", "", 1f);
+			Raise("OnRewardedVideoClosedEvent", "REWARDED_ID");
+			Assert.NotNull(TestHost.Wait(leftApp));
 		}
 
 		[Fact]
@@ -220,6 +252,15 @@ namespace Game.Tests
 				Assert.Single(logs, l => l.StartsWith("onAdLoadedEvent"));
 				Assert.Equal(new[] { true, false, true }, states);
 				Assert.Single(closed);
+
+				// A video that fails to play answers no token, and the banner comes back.
+				logs.Clear();
+				var failed = ads.DisplayRewarded();
+				EngineHost.Step();
+				DropPendingAnswers();
+				Raise("OnRewardedVideoFailedToPlayEvent", "REWARDED_ID", "no video");
+				Assert.Null(TestHost.Wait(failed));
+				Assert.True(TestHost.Until(() => logs.Any(l => l.StartsWith("onAdLoadedEvent"))));
 
 				logs.Clear();
 				ads.HideBanner();

@@ -18,7 +18,7 @@ namespace AlreNor.Services.Security
 
             json["action_id"] = actionId;
 
-            json["date"] = DateTime.Now.ToString();
+            json["date"] = DateTimeOffset.Now.ToUnixTimeSeconds();
 
             json["action_token"] = Guid.NewGuid().ToString();
 

@@ -401,6 +401,12 @@ namespace AlreNor.Services.ExternalServices.Ads
                                 null, 3, TIME_UNIT.Hours);
 
                             return action_token;
+                        }).Then(token => {
+                            if (result.CurState == PromiseState.Pending)
+                            {
+                                result.Resolve(token);
+                            }
+                            return token;
                         });
                     }
                     

@@ -55,7 +55,7 @@ namespace AlreNor.Services.ExternalServices.Ads
             {
                 AcceptButton.onClick.RemoveAllListeners();
                 AcceptButton.onClick.AddListener(() => {
-                    _closePromise.Resolve(true);
+                    if (_closePromise.CurState == PromiseState.Pending) _closePromise.Resolve(true);
                     AdsCenter.Instance.SetGDPRConsent(GDPREvents.CONSENT_TYPE.ACCEPTED);
                     Sequence.Run(Close, 0.2f);
                 });
@@ -65,7 +65,7 @@ namespace AlreNor.Services.ExternalServices.Ads
             {
                 RejectButton.onClick.RemoveAllListeners();
                 RejectButton.onClick.AddListener(() => {
-                    _closePromise.Resolve(false);
+                    if (_closePromise.CurState == PromiseState.Pending) _closePromise.Resolve(false);
                     AdsCenter.Instance.SetGDPRConsent(GDPREvents.CONSENT_TYPE.DENIED);
                     Sequence.Run(Close, 0.2f);
                 });
@@ -75,7 +75,7 @@ namespace AlreNor.Services.ExternalServices.Ads
             {
                 CloseButton.onClick.RemoveAllListeners();
                 CloseButton.onClick.AddListener(() => {
-                    _closePromise.Reject(new System.Exception("No status defined."));
+                    if (_closePromise.CurState == PromiseState.Pending) _closePromise.Reject(new System.Exception("No status defined."));
                     AdsCenter.Instance.SetGDPRConsent(GDPREvents.CONSENT_TYPE.UNKNOWN);
                     Sequence.Run(Close, 0.2f);
                 });

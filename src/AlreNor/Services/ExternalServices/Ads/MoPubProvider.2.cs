@@ -134,10 +134,6 @@ namespace AlreNor.Services.ExternalServices.Ads
 		void SelectPlateform()
 		{
 			_choosenMoPubPlateform = DeviceDetector.GetDeviceType() == DeviceDetector.DEVICE_TYPE.TABLET ? androidTablet : androidPhone;
-			if (_choosenMoPubPlateform != null && !_choosenMoPubPlateform.isActive)
-			{
-				_choosenMoPubPlateform = null;
-			}
 		}
 		#endregion
 
@@ -322,13 +318,14 @@ namespace AlreNor.Services.ExternalServices.Ads
 		{
 			Debug.Log("onInterstitialExpiredEvent: " + adUnitId);
 			isInterstitialReady = false;
+			_loadingInterstitialPromise = null;
 		}
 
 		public IPromise<bool> LoadInterstitial()
 		{
 			if (!_choosenMoPubPlateform.isActive)
 			{
-				Promise<bool>.Rejected(new InactivePlatformException());
+				return Promise<bool>.Rejected(new InactivePlatformException());
 			}
 
 			if (_loadingInterstitialPromise != null)
@@ -400,7 +397,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 		void onRewardedVideoExpiredEvent(string adUnitId)
 		{
 			rewardedReady = false;
-			_loadingRewardedPromise.Resolve(false);
+			_loadingRewardedPromise?.Resolve(false);
 			_loadingRewardedPromise = null;
 			Debug.Log("onRewardedVideoExpiredEvent: " + adUnitId);
 		}
@@ -425,6 +422,13 @@ namespace AlreNor.Services.ExternalServices.Ads
 			rewardedReady = false;
 			AnalyticsCenter.SendEvent($"fail rewarded:{errorMsg}", null, AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Error, true);
+			rewardedPromise.Resolve(null);
+
+			if (wasShowingBanner)
+			{
+				DisplayBanner();
+				wasShowingBanner = false;
+			}
 		}
 
 		void onRewardedVideoReceivedRewardEvent(string s, string s1, float arg3)
@@ -453,7 +457,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 		void onRewardedVideoLeavingApplicationEvent(string adUnitId)
 		{
 			Debug.Log("onRewardedVideoLeavingApplicationEvent: " + adUnitId);
-			rewardedPromise.Resolve(null);
+			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_LeavingApp, true);
 		}
 
 		public IPromise<bool> LoadRewarded()
