@@ -5,6 +5,7 @@ using System.Linq;
 using AlreNor;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
+using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.Achievements.Model;
@@ -109,6 +110,20 @@ namespace Game.Tests
 			TestHost.NewLaunch(keepSavedData: true);
 			Assert.Equal(new[] { "levels", "skin_ad_1", "skin_ad_2" }, TestHost.Wait(AchievementsController.GetAll()).Achievements.Keys);
 			Assert.Equal(0, Get("levels").UserValue);
+
+			// The admin's catalogue (no player's values) is kept apart from the player's, in memory and saved.
+			SignIn();
+			TestHost.Wait(AchievementsController.SetMultipleUserValues(new Dictionary<string, int> { { "levels", 4 } }));
+			TestHost.Wait(MemberController.Create(Guid.NewGuid().ToString("N") + "@example.com", "secret", "Ad", "Min"));
+			try
+			{
+				Assert.Equal(0, TestHost.Wait(AchievementsSDK.GetAll(true)).Achievements["levels"].UserValue);
+				Assert.Equal(4, Get("levels").UserValue);
+			}
+			finally
+			{
+				MemberController.LogOut();
+			}
 		}
 
 		[Fact]

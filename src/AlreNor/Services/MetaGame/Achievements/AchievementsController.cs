@@ -102,7 +102,7 @@ namespace AlreNor.Services.MetaGame.Achievements
 
                 foreach(var key in achievementsJson.Keys)
                 {
-                    var achievement = catalogue.Achievements[key];
+                    var achievement = catalogue.Achievements.GetValueOrDefault(key);
                     if(achievement == null) { Debug.Log($"Achievement not found with key : {key}"); continue; }
                     prizesReachThreshold = achievement.UpdateUserValueAndCheckReward(achievementsJson[key]) || prizesReachThreshold;
                 }
@@ -216,7 +216,7 @@ namespace AlreNor.Services.MetaGame.Achievements
 
             DataLoader.GetOne<JSONObjectClass>("/achievements/send/claim/multiple", null, json).Then(result =>
             {
-                var products = new List<ShopProduct>();
+                var products = new List<ShopProduct>(result.Data["products"].AsArray.ConvertIntoList<ShopProduct>());
                 var promiseList = new List<IPromise>();
                 foreach(var sentAchievement in achievements)
                 {
@@ -227,7 +227,6 @@ namespace AlreNor.Services.MetaGame.Achievements
                             achievement.UpdateUserValueAndCheckReward(result.Data["achievements"].AsObject[sentAchievement.Key].AsInt);
                             achievement.Save();
                         }
-                        foreach(var prod in result.Data["products"].AsArray.ConvertIntoList<ShopProduct>()) products.Add(prod);
                     }));
                 }
                 return Promise.All(promiseList).Then(() => Account.GetProfile().Then(selfUser =>

@@ -12,26 +12,29 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
     public class AchievementsCatalogue : JSONBasedClass
     {
         public const string KEYS_CACHE_KEY = "ACHIEVEMENT_KEYS";
+        public const string ADMIN_KEYS_CACHE_KEY = "ACHIEVEMENT_KEYS_ADMIN";
         public const string CACHE_KEY = "ACHIEVEMENTS";
         public const string ADMIN_CACHE_KEY = "ACHIEVEMENTS_ADMIN";
         
         public const string FILE_PATH = "achievements.json";
+        public const string ADMIN_FILE_PATH = "achievements_admin.json";
 
 
         //---- STATIC ----
         private static AchievementsCatalogue Instance;
+        private static bool InstanceIsAdmin;
         // ---- GETTERS ----
 
         public static IPromise<AchievementsCatalogue> Get(bool isAdmin,
             bool forceReset = false)
         {
-            if (Instance != null && !forceReset) return Promise<AchievementsCatalogue>.Resolved(Instance);
+            if (Instance != null && InstanceIsAdmin == isAdmin && !forceReset) return Promise<AchievementsCatalogue>.Resolved(Instance);
 
 
             // Local CACHE
             var catalogue = new AchievementsCatalogue();
             CachedData keysJSONobject = null;
-            DataCache.GetJSONArray(KEYS_CACHE_KEY, out keysJSONobject);
+            DataCache.GetJSONArray(isAdmin ? ADMIN_KEYS_CACHE_KEY : KEYS_CACHE_KEY, out keysJSONobject);
             if (keysJSONobject != null && keysJSONobject.Data != null && keysJSONobject.Data.AsArray != null)
             {
                 var keysJSONarray = keysJSONobject.Data.AsArray;
@@ -87,6 +90,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
                     .Then(internetCatalogue =>
                     {
                         Instance = internetCatalogue;
+                        InstanceIsAdmin = isAdmin;
                         Instance.Save(isAdmin);
                         return Promise<AchievementsCatalogue>.Resolved(Instance);
                     });
@@ -95,16 +99,18 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
             if (!catalogue.IsEmpty)
             {
                 Instance = catalogue;
+                InstanceIsAdmin = isAdmin;
                 return Promise<AchievementsCatalogue>.Resolved(Instance);
             }
 
             // File System
-            return StreamingAssets.GetObject(FILE_PATH).Then(achievementCatalogueJSON =>
+            return StreamingAssets.GetObject(isAdmin ? ADMIN_FILE_PATH : FILE_PATH).Then(achievementCatalogueJSON =>
             {
                 if (achievementCatalogueJSON == null && internetPromise != null) return internetPromise;
 
                 catalogue.Init(achievementCatalogueJSON);
                 Instance = catalogue;
+                InstanceIsAdmin = isAdmin;
                 Instance.Save(isAdmin);
                 return Promise<AchievementsCatalogue>.Resolved(Instance);
             }).Catch(error => internetPromise);
@@ -184,8 +190,8 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
                 Achievements[achievementKey].Save(isAdmin);
             }
 
-            DataCache.CacheJSONArray(KEYS_CACHE_KEY, keysArray);
-            StreamingAssets.SaveObject(FILE_PATH, ToJSON());
+            DataCache.CacheJSONArray(isAdmin ? ADMIN_KEYS_CACHE_KEY : KEYS_CACHE_KEY, keysArray);
+            StreamingAssets.SaveObject(isAdmin ? ADMIN_FILE_PATH : FILE_PATH, ToJSON());
         }
     }
 }
