@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AlreNor;
 using AlreNor.Libs.JSON;
+using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.DailyReward;
@@ -106,6 +107,9 @@ namespace Game.Tests
 			DaysLater(3, 4);
 			Assert.Equal(Week(CLAIMED, CLAIMABLE, MISSED), States());
 			Assert.True(DailyRewardController.ShouldRestore());
+			// Past the week's length the active day wraps around.
+			DaysLater(1, 8);
+			Assert.Equal("coins_100", TestHost.Wait(DailyRewardController.GetActive()).Product.ProductId);
 		}
 
 		[Fact]
@@ -127,6 +131,10 @@ namespace Game.Tests
 			Assert.Equal(1, ServerCoins("coins_100"));
 			Assert.Equal(1, TestHost.Wait(ShopController.GetProduct("coins", "coins_100")).Quantity);
 			Assert.Equal(Week(CLAIMED, CLAIMED), States(true));
+
+			// With no check-in answer kept (the cache cleared), claiming all still answers.
+			DataCache.RemoveOne("DAILY_REWARD_CHECK_IN");
+			Assert.Empty(TestHost.Wait(DailyRewardController.ClaimAll()));
 		}
 
 		[Fact]

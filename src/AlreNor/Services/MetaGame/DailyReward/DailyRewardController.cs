@@ -89,7 +89,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
                 .Then (delegate(List<DailyRewardProduct> dailyRewardProducts) {
                     return GetCurrentIndex ()
                         .Then (delegate(int activeIndex) {
-                            return Promise<DailyRewardProduct>.Resolved (dailyRewardProducts [activeIndex]);
+                            return Promise<DailyRewardProduct>.Resolved (dailyRewardProducts [activeIndex % dailyRewardProducts.Count]);
                         });
                 });
         }
@@ -184,8 +184,11 @@ namespace AlreNor.Services.MetaGame.DailyReward
         { 
             return DataLoader.GetList<ShopProduct> ("/daily_reward/claim_all", "products", null, null, true, null, false, false, false, true, null, 3, TIME_UNIT.Hours, null)
                 .Then (delegate(List<ShopProduct> claimAllResponse) {
-                    GetCheckinResponse ().SetShouldClaim (false);
-                    DataCache.CacheOne<DailyRewardCheckinResponse> (CHECK_IN_CACHE_KEY, GetCheckinResponse (), -1L, TIME_UNIT.Milliseconds, false, null);
+                    if (GetCheckinResponse () != null)
+                    {
+                        GetCheckinResponse ().SetShouldClaim (false);
+                        DataCache.CacheOne<DailyRewardCheckinResponse> (CHECK_IN_CACHE_KEY, GetCheckinResponse (), -1L, TIME_UNIT.Milliseconds, false, null);
+                    }
 
                     return Account.GetProfile (false, false)
                         .Then (delegate(SelfUser selfUser) {
