@@ -268,10 +268,18 @@ namespace Game.Tests
 		{
 			SignIn();
 			var wooden = TestHost.Wait(ChestController.GetChest("wooden_chest"));
+			var paid = new List<string>();
+			UnityEngine.Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("Paid")) paid.Add(text); };
+			UnityEngine.Application.logMessageReceived += log;
+			// Two chests are paid twice the price.
+			TestHost.Wait(ChestController.Buy(wooden, CURRENCY.SOFT, 2));
 			for (int i = 0; i < 5; i++) TestHost.Wait(ShopController.UnlockShopProduct("chests", "wooden_chest"));
 			Assert.Equal(4, wooden.Quantity);
 			Assert.True(TestHost.Until(() => { lock (server.State) return user.ShopChests.Count == 4; }));
 			Assert.Equal("Your slots are full", TestHost.Rejection(ChestController.Buy(wooden, CURRENCY.SOFT, 1)).Message);
+			// The refused buy is not paid.
+			UnityEngine.Application.logMessageReceived -= log;
+			Assert.Equal(new[] { "Paid 200 soft_currency (NONE)" }, paid);
 		}
 
 		[Fact]

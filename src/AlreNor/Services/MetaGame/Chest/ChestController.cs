@@ -83,10 +83,14 @@ namespace AlreNor.Services.MetaGame.Chest
                 {"currency", currency.ToString().ToLower()},
                 {"quantity", quantity}
             };
-            MoneyController.Pay(currency, chest.GetPrice(currency), TransactionSource.NONE);
 
             return DataLoader.GetList<UserChest>("/chest/buy", "chests", jsonRequest, CACHE_KEY,
-                forceReset: true);
+                forceReset: true)
+                .Then(chests =>
+                {
+                    MoneyController.Pay(currency, chest.GetPrice(currency) * quantity, TransactionSource.NONE);
+                    return chests;
+                });
         }
     }
 }
