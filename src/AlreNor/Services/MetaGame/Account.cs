@@ -247,7 +247,7 @@ namespace AlreNor.Services.MetaGame
             RequestHandler.Post ("/user/update", json, true, new FormFile(image.GetBytes (), "image.png")).ThenInMainThread (delegate(APIResponse response) {
                 Account.ReloadMyself().Then (delegate (SelfUser myself) {
                     promise.Resolve ((User)myself);
-                });
+                }).Catch (promise.Reject);
             }).Catch (delegate(System.Exception err) {
                 promise.Reject (err);
             });
