@@ -90,10 +90,13 @@ namespace Game.Tests
 			Launch();
 			Assert.Equal(1, ServerTokens());
 
+			// This start kept no check-in answer (e.g. the cache was cleared), and the claim keeps none either.
+			DataCache.RemoveOne("DAILY_REWARD_CHECK_IN");
 			ShopProduct claimed = TestHost.Wait(DailyRewardController.Claim(Days()[0]));
 			Assert.Equal("coins_50", claimed.ProductId);
 			Assert.Equal(1, ServerCoins("coins_50"));
 			Assert.Equal(Week(CLAIMED), States(true));
+			Assert.False(DailyRewardController.ShouldRestore());
 		}
 
 		[Fact]

@@ -224,7 +224,8 @@ namespace AlreNor.Services.MetaGame.DailyReward
 
             return DataLoader.GetOne<ShopProduct> ("/daily_reward/claim", "product", payload, null, true, null, false, false, false, true, null, 3, TIME_UNIT.Hours, null)
                 .Then (delegate(ShopProduct response) {
-                    DataCache.CacheOne<DailyRewardCheckinResponse> (CHECK_IN_CACHE_KEY, GetCheckinResponse (), -1L, TIME_UNIT.Milliseconds, false, null);
+                    if (GetCheckinResponse () != null)
+                        DataCache.CacheOne<DailyRewardCheckinResponse> (CHECK_IN_CACHE_KEY, GetCheckinResponse (), -1L, TIME_UNIT.Milliseconds, false, null);
                     Get (true, true);
                     return Promise<ShopProduct>.Resolved (response);
                 });
