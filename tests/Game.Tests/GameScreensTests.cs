@@ -280,15 +280,28 @@ namespace Game.Tests
 			Assert.False(music.isPlaying);
 			player.Execute("click Resume");
 			Assert.True(music.isPlaying);
+			// Resumed while playing, it stays registered once.
+			player.Execute("click Resume");
+			Assert.Single(SoundManager.UnMute(source => source.AudioSource == music));
 			player.Execute("click SnapshotMute");
 			Assert.Equal("MUTE", SoundManager.ActiveSnapshot.ID);
 
 			// The effect ends by itself; the music is stopped.
 			Assert.Contains("ONEND FX", Logged(() => player.Execute("wait 1.5")));
 			Assert.False(Shown("AlreNorAudioSource_FxDrum"));
+			// Changed to an effect's clip, it takes the effects' mute.
+			SoundManager.MuteFX();
+			SoundManagerComponent.ChangeAudioOn(music.GetComponent<AlreNorAudioSource>(), "Fx", "Drum");
+			Assert.True(music.mute);
 			player.Execute("click Stop");
 			player.Execute("wait 0.1");
 			Assert.True(music == null);
+
+			// A filtered stop ends every source it picks.
+			player.Execute("click PlayFx");
+			player.Execute("click PlayFx");
+			SoundManager.Stop(source => true);
+			Assert.Empty(SoundManager.Pause(source => true));
 		}
 
 		class Coin : PoolObject
@@ -309,6 +322,9 @@ namespace Game.Tests
 			Assert.Same(first, PoolingManager.Instance.Spawn(prefab, new Vector3(1, 2, 0)));
 			Assert.Equal(new Vector3(1, 2, 0), first.transform.position);
 			Assert.NotSame(first, PoolingManager.Instance.Spawn(prefab));
+			// The spawn by type takes a registered prefab of a derived type.
+			SceneBuilder.Set(PoolingManager.Instance, "prefabs", new List<PoolObject> { prefab });
+			Assert.IsType<Coin>(PoolingManager.Instance.Spawn<PoolObject>());
 
 			StringWriter console = new StringWriter();
 			TextWriter original = Console.Out;

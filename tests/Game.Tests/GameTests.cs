@@ -75,6 +75,22 @@ namespace Game.Tests
 			Assert.Equal(new Vector3(0, 2, 0), PlayerController.player.transform.position);
 			Assert.Null(GameObject.Find("Spawn"));
 			Assert.Equal(PlayerState.Fall, PlayerController.player.animationController.currentState);
+
+			// The level's definition is the one whose stages hold it, whatever the order of the list.
+			object Hidden(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+			var manager = Game.levelManager.patternManager;
+			var definitions = (System.Collections.IList)Hidden(Hidden(manager, "secondLaw"), "LevelDefinitions");
+			definitions.Add(definitions[0]);
+			definitions.RemoveAt(0);
+			manager.Reset();
+			TestHost.Wait(manager.SpawnLevel(1));
+			Assert.Equal(new[] { "PatternStart(Clone)", "PatternMiddle(Clone)", "PatternEnd(Clone)" }, manager.SpawnedPatterns.Select(p => p.name));
+
+			// A difficulty the picker lacks, or whose pattern is missing, is refused.
+			var picker = (AlreNor.Services.GameTools.PatternSpawner.DifficultyPicker)Hidden(manager, "DifficultyPicker");
+			TestHost.Rejection(picker.GetRandomPattern(new() { { "difficulty", 7 } }));
+			((System.Collections.IList)Hidden(((System.Collections.IList)Hidden(picker, "Difficulties"))[1], "Patterns"))[0] = null;
+			TestHost.Rejection(picker.GetRandomPattern(new() { { "difficulty", 1 } }));
 		}
 
 		[Fact]

@@ -22,12 +22,16 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
                 return Promise<PatternController>.Rejected(
                     new SystemException("No " + PatternSpawnerManager.DIFFICULTY_KEY + " key founded."));
             }
-            var difficultyIndex = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            var difficultyIndex = parameters.ContainsKey(PatternSpawnerManager.DIFFICULTY_KEY) ? (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY] : DebugPattern.DifficultyTag;
             PatternControllerLevelList difficultyLevel = null;
             foreach (var level in Difficulties) {
                 if (level.Tag == difficultyIndex) {
                     difficultyLevel = level;
                 }
+            }
+            if (difficultyLevel == null) {
+                return Promise<PatternController>.Rejected(
+                    new SystemException("No difficulty level founded for difficulty : " + difficultyIndex));
             }
 
             var lastExitPosition =
@@ -51,7 +55,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
                 parameters.Add(PatternSpawnerManager.INDEX_KEY, index);
 
                 var test = difficultyLevel.GetSpecificPattern(index);
-                newEntryPosition = test.entryPositions;
+                newEntryPosition = (test == null) ? (HeightPosition) 0 : test.entryPositions;
                 j++;
             } while (!newEntryPosition.matches(lastExitPosition) && j < indexes.Count);
 
@@ -69,8 +73,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
                         new SystemException("No " + PatternSpawnerManager.INDEX_KEY + " key founded."));
                 }
             }
-            var difficultyIndex = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
-            var patternIndex = (int) parameters[PatternSpawnerManager.INDEX_KEY];
+            var difficultyIndex = parameters.ContainsKey(PatternSpawnerManager.DIFFICULTY_KEY) ? (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY] : DebugPattern.DifficultyTag;
+            var patternIndex = parameters.ContainsKey(PatternSpawnerManager.INDEX_KEY) ? (int) parameters[PatternSpawnerManager.INDEX_KEY] : DebugPattern.PatternIndex;
             if (DebugPattern.IsActive) {
                 difficultyIndex = DebugPattern.DifficultyTag;
                 patternIndex = DebugPattern.PatternIndex;

@@ -90,7 +90,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
         public IPromise<bool> SpawnLevel(int level, Vector2 position = default(Vector2))
         {
             int levelIndex = Mathf.Min(secondLaw.LevelDefinitions.Count - 1, level);
-            int nbPatterns = secondLaw.LevelDefinitions[levelIndex].Patterns.Count;
+            int nbPatterns = secondLaw.GetLengthOfLevel(levelIndex);
             int patternIndex = 0;
             Promise<bool> prm = new Promise<bool>();
             Action tmpAction = null;

@@ -32,8 +32,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 }
 
             }
-            int level = (int)parameters[PatternSpawnerManager.LEVEL_KEY];
-            int patternIndex = (int)parameters[PatternSpawnerManager.PATTERN_KEY];
+            int level = parameters.ContainsKey(PatternSpawnerManager.LEVEL_KEY) ? (int)parameters[PatternSpawnerManager.LEVEL_KEY] : DebugLevel.LevelIndex;
+            int patternIndex = parameters.ContainsKey(PatternSpawnerManager.PATTERN_KEY) ? (int)parameters[PatternSpawnerManager.PATTERN_KEY] : 0;
 
             if (DebugLevel.IsActive)
             {
@@ -48,7 +48,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
             {
                 patternIndex = levelPatterns.Count - 1;
             }
-            PatternSelection selection = LevelDefinitions[level].Patterns[patternIndex];
+            PatternSelection selection = levelPatterns[patternIndex];
             Dictionary<string, object> spawnParameters = new Dictionary<string, object>()
             {
                 {PatternSpawnerManager.DIFFICULTY_KEY, selection.Difficulty},
@@ -68,7 +68,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 level = DebugLevel.LevelIndex;
             }
             level = level < 0 ? 0 : (level >= LevelDefinitions.Count ? LevelDefinitions.Count - 1 : level);
-            return LevelDefinitions[level].Patterns.Count;
+            return GetCurrentLevelDefinition(level).Patterns.Count;
         }
 
         internal LevelDefinition GetCurrentLevelDefinition(int levelIndex)

@@ -98,7 +98,7 @@ namespace AlreNor.Services.GameTools.Pooling {
         public T Spawn<T>(Vector3 position, Quaternion rotation, Transform parent) where T : PoolObject {
             System.Type type = typeof(T);
             foreach (PoolObject pObject in prefabs) {
-                if (pObject.GetType().IsAssignableFrom(type)) {
+                if (type.IsAssignableFrom(pObject.GetType())) {
                     return Spawn<T>(pObject as T, position, rotation, parent);
                 }
             }
@@ -169,7 +169,7 @@ namespace AlreNor.Services.GameTools.Pooling {
                     }
                 }
 
-                if (obj != null) {
+                if (obj != null && !obj.IsSpawned) {
                     // Place the object in the specified scene
                     obj.transform.SetParent(null);
                     obj.transform.position = position;

@@ -141,7 +141,7 @@ namespace AlreNor.Services.GameTools.Sound
                 }
                 else
                 {
-                    Play(audioSource);
+                    audioSource.Play();
                 }
             }
 
@@ -248,7 +248,19 @@ namespace AlreNor.Services.GameTools.Sound
             if (audioSource.Clip.Type != newAudio.Type)
             {
                 _activeSounds[audioSource.Clip.Type].Remove(audioSource);
+                if (!_activeSounds.ContainsKey(newAudio.Type))
+                {
+                    _activeSounds.Add(newAudio.Type, new List<AlreNorAudioSource>());
+                }
                 _activeSounds[newAudio.Type].Add(audioSource);
+                if (_mutedType[newAudio.Type])
+                {
+                    audioSource.Mute();
+                }
+                else
+                {
+                    audioSource.UnMute();
+                }
             }
 
             audioSource.Replace(newAudio);
@@ -262,7 +274,7 @@ namespace AlreNor.Services.GameTools.Sound
             List<AlreNorAudioSource> alreNorAudioSources = new List<AlreNorAudioSource>();
             foreach (List<AlreNorAudioSource> list in _activeSounds.Values)
             {
-                foreach (AlreNorAudioSource alreNorAudioSource in list)
+                foreach (AlreNorAudioSource alreNorAudioSource in new List<AlreNorAudioSource>(list))
                 {
                     if (filter(alreNorAudioSource))
                     {

@@ -27,6 +27,9 @@ namespace AlreNor.Services.GameTools.Sound.models {
         public AlreNorAudioSource Init(AudioSource audioSource, SoundType type, string id = null) {
             AudioSource = audioSource;
             Clip = new IdentifiedAudioClip(audioSource.clip, "Clip_" + audioSource.clip.name, type);
+            ID = id;
+            IsPaused = false;
+            IsStopped = false;
             return this;
         }
 
