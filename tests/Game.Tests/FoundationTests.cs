@@ -98,6 +98,13 @@ namespace Game.Tests
 			failing.Reject(new InvalidOperationException("refused"));
 			Assert.True(TestHost.Until(() => caught != null));
 			Assert.Equal("refused", caught.Message);
+
+			// A callback that throws rejects the promise returned.
+			string thrown = "";
+			Promise<int>.Resolved(1).ThenInMainThread(value => throw new InvalidOperationException("1")).Catch(e => { thrown += e.Message; });
+			Promise<int>.Resolved(1).ThenInMainThread<int, string>(value => throw new InvalidOperationException("2")).Catch(e => { thrown += e.Message; });
+			Promise.Resolved().ThenInMainThread<string>(() => throw new InvalidOperationException("3")).Catch(e => { thrown += e.Message; });
+			Assert.True(TestHost.Until(() => thrown == "123"));
 		}
 
 		[Fact]

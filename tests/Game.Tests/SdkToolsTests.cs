@@ -123,6 +123,13 @@ namespace Game.Tests
 			Assert.True(first == null);
 			Assert.Equal(5, TestHost.Wait(Media.GetAssetBundle(url + "v2")).LoadAsset<Texture2D>("hero").width);
 			Assert.Equal("v2", DataCache.GetJSONObject("ASSET_VERSIONS_CACHE_KEY")[key].AsString);
+
+			// A file is removed for the environment asked.
+			var stage = AlreNor.Services.GamingCloud.WorkspaceSettings.ENVIRONMENT.STAGE;
+			StreamingAssets.WriteFile("kept.json", "[]");
+			StreamingAssets.WriteFile("kept.json", "[]", stage);
+			StreamingAssets.RemoveFile("kept.json", stage);
+			Assert.Equal(new[] { true, false }, new[] { "LOCAL_kept.json", "STAGE_kept.json" }.Select(name => File.Exists(Path.Combine(UnityEngine.Application.streamingAssetsPath, name))));
 		}
 
 		// A cached sprite of another version is served at once while the asked version downloads and replaces it.
@@ -365,6 +372,7 @@ namespace Game.Tests
 			string url = WebRequest.BuildQueryString(server.Prefix + "api/application/get", new JSONObject { { "appSlug", "ropeswing" } });
 			Assert.Equal(server.Prefix + "api/application/get?appSlug=ropeswing", url);
 			Assert.Equal(url + "&a=1&b=2", WebRequest.BuildQueryString(url, new JSONObject { { "a", "1" }, { "b", "2" } }));
+			Assert.Equal("a b&c=d#e", System.Web.HttpUtility.ParseQueryString(new Uri(WebRequest.BuildQueryString(url, new JSONObject { { "q", "a b&c=d#e" } })).Query)["q"]);
 			JSONNode answer = null;
 			WebRequest.GetRequest(url).Then(json => { answer = json; });
 			Assert.True(SpinWait.SpinUntil(() => answer != null, 5000));
@@ -396,6 +404,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { 1, 2, 3 }, draws.Take(3).OrderBy(item => item));
 			for (int i = 1; i < draws.Length; i++)
 				Assert.NotEqual(draws[i - 1], draws[i]);
+			Assert.Equal(new[] { 0, 1, 2 }, new Shuffler<int>(new[] { 0, 1, 2 }).Cast<int>().OrderBy(item => item));
 		}
 	}
 }

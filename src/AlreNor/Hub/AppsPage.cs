@@ -56,6 +56,7 @@ namespace AlreNor.Hub
                         .Catch(delegate(Exception err)
                             {
                                 Debug.LogError(err);
+                                Loader.SetActive(false);
                             });
                     })
                 .Run(0);

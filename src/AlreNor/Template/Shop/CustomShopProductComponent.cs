@@ -46,8 +46,9 @@ namespace AlreNor.Template.Shop
                 }).Catch(Debug.Log);
 
             //Cleaning purchase buttons
-            foreach (var child in this.PurchaseButtonsContainer.GetChildren())
-                Destroy(child);
+            if (this.PurchaseButtonsContainer != null)
+                foreach (var child in this.PurchaseButtonsContainer.GetChildren())
+                    Destroy(child);
             
             //Filling Ui with purchase button;
             if (PurchaseButtonPrefab == null || PurchaseButtonsContainer == null) return;

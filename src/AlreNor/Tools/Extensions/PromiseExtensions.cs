@@ -15,8 +15,14 @@ namespace AlreNor.Tools.Extensions
 				{
 					MainThreadExecutor.ExecuteInUpdate(() =>
 					{
-						func(v);
-						prm.Resolve(v);
+						Promise<T>.Resolved(v).Then(func).Then(() =>
+						{
+							prm.Resolve(v);
+						})
+						.Catch(err =>
+						{
+							prm.Reject(err);
+						});
 					});
 				})
 				.Catch(err => 
@@ -34,7 +40,7 @@ namespace AlreNor.Tools.Extensions
 				{
 					MainThreadExecutor.ExecuteInUpdate(()=> 
 					{
-						func(v).Then(r=> 
+						Promise<T1>.Resolved(v).Then(func).Then(r=> 
 						{
 							prm.Resolve(r);
 						})
@@ -58,7 +64,7 @@ namespace AlreNor.Tools.Extensions
 				{
 					MainThreadExecutor.ExecuteInUpdate(()=> 
 					{
-						func().Then(r=> 
+						Promise.Resolved().Then(func).Then(r=> 
 						{
 							prm.Resolve(r);
 						})

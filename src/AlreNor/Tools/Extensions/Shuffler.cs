@@ -9,6 +9,7 @@ namespace AlreNor.Tools.Extensions
 	public class Shuffler<T> : IEnumerable
 	{
 		private T last;
+		private bool hasLast;
 		private readonly List<T> allItems = new List<T>();
 		private readonly List<T> pool = new List<T>();
 		private Random random = new Random();
@@ -74,6 +75,7 @@ namespace AlreNor.Tools.Extensions
 			if (this.IsPoolEmpty())
 			{
 				this.last = element;
+				this.hasLast = true;
 			}
 
 			return element;
@@ -84,7 +86,7 @@ namespace AlreNor.Tools.Extensions
 			this.pool.Clear();
 			this.pool.AddRange(this.allItems);
 
-			if (this.PoolCount > 1)
+			if (this.PoolCount > 1 && this.hasLast)
 			{
 				this.RemoveLastFromPool();
 			}

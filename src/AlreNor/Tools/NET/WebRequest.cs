@@ -106,7 +106,7 @@ namespace AlreNor.Tools.NET
 			int i = 1;
 			foreach (string key in queryStrings.Keys)
 			{
-				strQueryStrings = strQueryStrings + key + "=" + (string) queryStrings[key];
+				strQueryStrings = strQueryStrings + WebUtility.UrlEncode(key) + "=" + WebUtility.UrlEncode((string) queryStrings[key]);
 
 				if (queryStrings.Count != i)
 				{

@@ -77,7 +77,11 @@ namespace AlreNor.Tools.Unity
         static IEnumerator CoroutineLoadAssetBundle(string path, Promise<AssetBundle> promise)
         {
             string filePath = "file://" + UnityEngine.Application.streamingAssetsPath + "/" + path;
-            filePath = UnityEngine.Application.streamingAssetsPath + "/" + path;
+            // On android the streaming assets path is already a URL
+            if (UnityEngine.Application.streamingAssetsPath.Contains("://"))
+            {
+                filePath = UnityEngine.Application.streamingAssetsPath + "/" + path;
+            }
 
             // Start a download of the given URL
             WWW req = new WWW(filePath);
@@ -157,7 +161,7 @@ namespace AlreNor.Tools.Unity
 
         public static void RemoveFile(string path, WorkspaceSettings.ENVIRONMENT? environment = null)
         {
-            path = GetStreamingAssetPath(path, null);
+            path = GetStreamingAssetPath(path, environment);
             string filePath = UnityEngine.Application.streamingAssetsPath + "/" + path;
 
             // Destroy the file if it exists
