@@ -579,7 +579,7 @@ public static class Extensions
 	public static void SetAndStretchToParentSize(this RectTransform _mRect)
     {
         RectTransform parent = _mRect.parent.GetComponent<RectTransform>();
-        _mRect.anchoredPosition = parent.position;
+        _mRect.anchoredPosition = Vector2.zero;
         _mRect.anchorMin = new Vector2(0, 0);
         _mRect.anchorMax = new Vector2(1, 1);
         _mRect.pivot = new Vector2(0.5f, 0.5f);

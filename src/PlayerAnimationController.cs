@@ -106,6 +106,10 @@ public class PlayerAnimationController : MonoBehaviour
         }
 
         switchTime = Time.time;
+        if (state == PlayerState.Hook)
+        {
+            hookTime = Time.time;
+        }
 
         currentState = state;
 

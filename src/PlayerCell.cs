@@ -48,7 +48,7 @@ public class PlayerCell : MonoBehaviour
     private enum Mode { LockedLevel, LockedRewarded, Unlocked, Selected }
 
     public void Select() {
-        if (GameManager.Instance.shopManager.selected.product.ProductId == this.skin.product.ProductId)
+        if (GameManager.Instance.shopManager.selected != null && GameManager.Instance.shopManager.selected.product.ProductId == this.skin.product.ProductId)
         {
             if (GameManager.Instance.shopManager.previewSkin == null || GameManager.Instance.shopManager.previewSkin == this.skin) {
                 GameManager.Instance.uiManager.StartGame();

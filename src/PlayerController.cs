@@ -148,9 +148,9 @@ public class PlayerController : MonoBehaviour
         this._t.position = this.startingPos + new Vector2(-1000f, 0f);
         this._rb.bodyType = RigidbodyType2D.Static;
         GameObject fx = Instantiate(this.spawnFX, this.startingPos, Quaternion.identity);
-        var main = fx.GetComponent<ParticleSystem>();
+        var main = fx.GetComponent<ParticleSystem>().main;
         Sequence.Create()
-            .AddDelay(main.time * this.timeToSpawn)
+            .AddDelay(main.duration * this.timeToSpawn)
             .AddAction(() => {
                 var trail = this._trailRd;
                 trail.transform.parent = null;
@@ -195,7 +195,10 @@ public class PlayerController : MonoBehaviour
             this.UpdateClosestTarget();
 
             if (this._t.position.magnitude > 100) {
-                Respawn();
+                if (this.canRespawn) {
+                    this.canRespawn = false;
+                    Respawn();
+                }
                 return;
             }
 

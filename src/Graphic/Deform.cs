@@ -19,6 +19,10 @@ namespace Graphic
             material = new Material(shader);
         }
 
+        void OnDestroy () {
+            Destroy(material);
+        }
+
         void OnRenderImage (RenderTexture src, RenderTexture dest) {
             Vector2 pos = transform.GetComponent<Camera>().transform.position;
 

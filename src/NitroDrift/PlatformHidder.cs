@@ -10,7 +10,7 @@ namespace NitroDrift
 
         public void Awake()
         {
-            perform(showOnAndroid);
+            perform(Application.platform == RuntimePlatform.IPhonePlayer ? showOnIOS : Application.platform == RuntimePlatform.WebGLPlayer ? showOnWebGL : showOnAndroid);
         }
 
         void perform(bool b)

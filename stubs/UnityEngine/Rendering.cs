@@ -129,8 +129,18 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		// Playback position in seconds; nothing plays.
-		public float time { get; set; }
+		// The main module: the length of one cycle in seconds (5 by default); nothing plays.
+		public MainModule main => new MainModule(this);
+		float _duration = 5f;
+
+		public struct MainModule
+		{
+			readonly ParticleSystem _system;
+
+			internal MainModule(ParticleSystem system) { _system = system; }
+
+			public float duration { get => _system._duration; set => _system._duration = value; }
+		}
 	}
 
 	public class Shader : Object

@@ -128,6 +128,11 @@ namespace Game.Tests
 			Assert.NotNull(Cell("skin_ad_1").playerImg.sprite);
 			Assert.Equal("2/7", Game.shopManager.nbUnlockedText.text);
 
+			// With no skin selected yet, a tap on an owned skin selects it.
+			typeof(ShopManager).GetProperty("selected").SetValue(Game.shopManager, null);
+			Cell("basic").GetComponent<Button>().onClick.Invoke();
+			Assert.True(TestHost.Until(() => Game.shopManager.selected?.product.ProductId == "basic"));
+
 			Cell("skin_level_5").GetComponent<Button>().onClick.Invoke();
 			Assert.True(TestHost.Until(() => Game.shopManager.selected.product.ProductId == "skin_level_5" && Cell("skin_level_5").selectedObj.activeSelf));
 			Assert.True(TestHost.Until(() => { lock (server.State) return server.State.Users.Values.Any(u => u.ShopActivated.Contains("skins/skin_level_5")); }));
@@ -183,13 +188,18 @@ namespace Game.Tests
 		public void MenuAndLevelBehavioursRunInTheScene()
 		{
 			Start(level: 2);
-			// The menu's character hangs on its hook; the title casts a shadow; only the Android badge stays.
+			// The menu's character hangs on its hook; the title casts a shadow; only the Android badge stays, and its copy made on iOS goes.
 			PlayerController balancing = Object.FindObjectsOfType<PlayerController>().Single(p => !p.isReal);
 			Assert.True(TestHost.Until(() => balancing.GetComponent<SpringJoint2D>().enabled));
 			Assert.Same(balancing.balancingHook, balancing.GetComponent<SpringJoint2D>().connectedBody);
 			Transform title = GameObject.Find("Title").transform;
 			Assert.Equal(title.position + new Vector3(4, -4, 0), title.Find("Shadow").position);
 			Assert.True(Shown("AndroidBadge") && !Shown("IOSBadge"));
+			UnityEngine.Application.platform = RuntimePlatform.IPhonePlayer;
+			GameObject badgeOnIOS = Object.Instantiate(GameObject.Find("AndroidBadge"));
+			UnityEngine.Application.platform = RuntimePlatform.Android;
+			player.Execute("wait 0.1");
+			Assert.True(badgeOnIOS == null);
 			var deform = Object.FindObjectOfType<Graphic.Deform>();
 			Assert.Equal(0.2f, ((Material)typeof(Graphic.Deform).GetField("material", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(deform)).GetFloat("_Force"));
 

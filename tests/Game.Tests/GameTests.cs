@@ -118,6 +118,13 @@ namespace Game.Tests
 				player.Execute("wait 1");
 			}
 			Assert.Equal(3, Sent("shown Interstitial"));
+
+			// Flown out of range: one death and one interstitial, the respawn waiting for the ad.
+			PlayerController.player.transform.position = new Vector3(150f, 0f, 0f);
+			Assert.True(TestHost.Until(() => PlayerController.player.transform.position == new Vector3(0, 2, 0)));
+			player.Execute("wait 1");
+			Assert.Equal(4, PlayerController.player.deathCount);
+			Assert.Equal(4, Sent("shown Interstitial"));
 		}
 
 		[Fact]
