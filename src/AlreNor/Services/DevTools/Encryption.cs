@@ -77,8 +77,7 @@ namespace AlreNor.Services.DevTools
 
         public static double GetTimeStamp()
         {
-            double ns = Cache.DataCache.GetTimeStamp();
-            return ns;
+            return Cache.DataCache.GetTimeStamp();
         }
 
         private static string GetCharFromInt(int i)

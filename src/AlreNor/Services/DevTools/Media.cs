@@ -285,8 +285,7 @@ namespace AlreNor.Services.DevTools
 			var path = urlWithoutHTTP.Split('/');
 			string assetId = path[path.Length - 1];
 			string assetKey = urlWithoutHTTP.Remove(urlWithoutHTTP.LastIndexOf('/'));
-			RSG.Tuple<string, string> assetInfos = RSG.Tuple.Create(assetKey, assetId);
-			return assetInfos;
+			return RSG.Tuple.Create(assetKey, assetId);
 		}
 
 		public static void RemoveAssetBundleVersionName(string assetKey)

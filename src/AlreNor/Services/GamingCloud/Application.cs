@@ -92,8 +92,7 @@ namespace AlreNor.Services.GamingCloud
             int minor = int.Parse(v[1]) * 10000;
             int path = int.Parse(v[2]) * 100;
             int build = BuildNumber;
-            int code = major + minor + path + build;
-            return code;
+            return major + minor + path + build;
         }
     }
     public class BuildTeam

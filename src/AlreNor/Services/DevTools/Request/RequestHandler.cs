@@ -193,8 +193,7 @@ namespace AlreNor.Services.DevTools.Request
 
         private static string GetURL(string route, string prodServerURL, string appSlug = null)
         {
-            string URL = prodServerURL + "/" + (appSlug ?? "api") + route;
-            return URL;
+            return prodServerURL + "/" + (appSlug ?? "api") + route;
         }
 
         private static JSONObject AddParameters(JSONObject parameters, string versionNumber)
