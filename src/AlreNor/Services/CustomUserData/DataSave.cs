@@ -155,7 +155,7 @@ namespace AlreNor.Services.CustomUserData
 
         private static string RetrieveFromCache(string cacheKey)
         {
-            _Instance._cachedData[cacheKey] = (string)DataCache.GetValue(_Instance.DataCacheKey(cacheKey));
+            _Instance._cachedData[cacheKey] = DataCache.GetValue(_Instance.DataCacheKey(cacheKey));
             return _Instance._cachedData[cacheKey];
         }
 

@@ -67,13 +67,13 @@ namespace AlreNor.Services.GamingCloud
             }
 
             if (json["localIP"] != null)
-                this.LocalIP = (string)json["localIP"];
+                this.LocalIP = json["localIP"];
             
             if (json["requestTimeout"] != null)
                 this.RequestTimeout = json["requestTimeout"].AsInt;
 
             if (json["buildTeamName"] != null)
-                this.BuildTeamName = (string)json["buildTeamName"];
+                this.BuildTeamName = json["buildTeamName"];
 
             if (json["customSymbols"].AsArray != null) {
                 this.CustomSymbols.Clear ();

@@ -32,7 +32,7 @@ namespace AlreNor.Services.DevTools.Language
             translations = new Dictionary<string, string>();
             foreach (string key in json.Keys)
             {
-                translations.Add(key, (string)json[key]);
+                translations.Add(key, json[key]);
             }
         }
 

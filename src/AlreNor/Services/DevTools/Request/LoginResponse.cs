@@ -11,7 +11,7 @@ namespace AlreNor.Services.DevTools.Request
         {
             if (response.Data == null)
                 return;
-            MergeFrom = (string) response.Data["mergeFrom"];
+            MergeFrom = response.Data["mergeFrom"];
             IsNewUser = response.Data["new_user"].AsBool;
         }
 
