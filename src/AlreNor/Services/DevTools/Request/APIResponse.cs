@@ -78,11 +78,11 @@ namespace AlreNor.Services.DevTools.Request
 		static APIResponse()
 		{
 			var json = new JSONObject();
-			json.Add("status", 1);
+			json.Add("status", (int)ALRENOR_STATUS.SUCCESS);
 			SuccessResponse = new APIResponse(json);
 
 			json = new JSONObject();
-			json.Add("status", 0);
+			json.Add("status", (int)ALRENOR_STATUS.FAIL);
 			FailResponse = new APIResponse(json);
 		}
 	}
