@@ -321,10 +321,9 @@ namespace AlreNor.Services.DevTools
             return poolPromise
                 .Then(succeeded =>
                 {
-                    IPromise<APIResponse> dataPromise = adminUse
+                    return adminUse
                         ? RequestHandler.PostAsAdmin(route, parameters, useAppSlug, file: file)
                         : RequestHandler.Post(route, parameters, needSDKInitialized: needSDKInitialized, file);
-                    return dataPromise;
                 })
                 .Then(apiResponse =>
                 {
@@ -359,10 +358,9 @@ namespace AlreNor.Services.DevTools
             return poolPromise
                 .Then(succeeded =>
                 {
-                    IPromise<APIResponse> dataPromise = adminUse
+                    return adminUse
                         ? RequestHandler.PostAsAdmin(route, parameters, useAppSlug, file: file)
                         : RequestHandler.Post(route, parameters, needSDKInitialized: needSDKInitialized, file);
-                    return dataPromise;
                 })
                 .Then(apiResponse => dataKey != null ? apiResponse.Data[dataKey].AsObject : apiResponse.Data)
                 .Catch((error) =>

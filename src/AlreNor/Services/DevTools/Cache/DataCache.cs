@@ -298,9 +298,7 @@ namespace AlreNor.Services.DevTools.Cache
         private static string GetData(string key, WorkspaceSettings.ENVIRONMENT? environment = null)
         {
             key = GetCacheKey(key, environment);
-            var data = PlayerPrefs.GetString(key, null);
-          
-            return data;
+            return PlayerPrefs.GetString(key, null);
         }
         
         private static void StoreData(string key, string value, WorkspaceSettings.ENVIRONMENT? environment = null)
