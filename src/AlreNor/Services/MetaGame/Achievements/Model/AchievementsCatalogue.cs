@@ -86,7 +86,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
 
                 internetPromise = DataLoader.GetOne<AchievementsCatalogue>(apiUrl,
                         "achievements", null, null, true, null, isAdmin, false, false, true, null, 3,
-                        (TIME_UNIT) 3600000)
+                        TIME_UNIT.Hours)
                     .Then(internetCatalogue =>
                     {
                         Instance = internetCatalogue;
