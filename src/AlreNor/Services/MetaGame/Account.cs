@@ -89,20 +89,20 @@ namespace AlreNor.Services.MetaGame
         /// <param name="json">JSON returned after Facebook login.</param>
         public static IPromise<LoginResponse> LoginWithFacebook(JSONObject json)
         {
-            string mail = (string)json["email"];
-            string id = (string)json["id"];
-            string firstName = (string)json["first_name"];
-            string lastName = (string)json["last_name"];
+            string mail = json["email"];
+            string id = json["id"];
+            string firstName = json["first_name"];
+            string lastName = json["last_name"];
             int gender = json["gender"] == null ? 0 : (json["gender"].AsString.Equals("male") ? UserGender.MALE : UserGender.FEMALE);
-            string birthdate = (string)json["birthday"];
-            string accessToken = (string)json["access_token"];
+            string birthdate = json["birthday"];
+            string accessToken = json["access_token"];
             string locationId = null;
             string locationName = null;
             if (json.Has("location"))
             {
                 JSONObject location = json["location"].AsObject;
-                locationId = (string)location["id"];
-                locationName = (string)location["name"];
+                locationId = location["id"];
+                locationName = location["name"];
             }
 
 
@@ -246,7 +246,7 @@ namespace AlreNor.Services.MetaGame
 
             RequestHandler.Post ("/user/update", json, true, new FormFile(image.GetBytes (), "image.png")).ThenInMainThread (delegate(APIResponse response) {
                 Account.ReloadMyself().Then (delegate (SelfUser myself) {
-                    promise.Resolve ((User)myself);
+                    promise.Resolve (myself);
                 }).Catch (promise.Reject);
             }).Catch (delegate(System.Exception err) {
                 promise.Reject (err);

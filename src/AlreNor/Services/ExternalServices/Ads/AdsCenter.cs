@@ -89,7 +89,7 @@ namespace AlreNor.Services.ExternalServices.Ads
             _maxDelayBetweenInterstitial = maxDelayBetweenInterstitial;
             _lastTimeInterstitial = enableFirstAds ? -maxDelayBetweenInterstitial : 0;
             _nbGamesBetweenInterstitial = nbGamesBetweenInterstitial;
-            _nbGamesCount = (int)DataCache.GetValue(NbGamesCountKey, 0);
+            _nbGamesCount = DataCache.GetValue(NbGamesCountKey, 0);
 
 
             _provider = MoPubProvider.Instance;

@@ -287,7 +287,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 {
                     if (application.ModulesConfig.ContainsKey("shop") && DataCache.GetValue("STARTING_INVENTORY") == null)
                     {
-                        string startingInventory = (string)application.ModulesConfig["shop"]["starting_inventory"];
+                        string startingInventory = application.ModulesConfig["shop"]["starting_inventory"];
                         return GetProduct<ShopProductPack>("product_packs", startingInventory)
                         .Then(productPack =>
                         {
