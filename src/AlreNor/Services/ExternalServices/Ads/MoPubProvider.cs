@@ -343,9 +343,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 		#endregion
 
 		#region BANNER
-		void onAdLoadedEvent(string s, float f)
+		void onAdLoadedEvent(string adUnitId, float height)
 		{
-			Debug.Log($"onAdLoadedEvent. height: {f}");
+			Debug.Log($"onAdLoadedEvent. height: {height}");
 		}
 
 		void onAdFailedEvent(string errorMsg, string s)
@@ -431,9 +431,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 			}
 		}
 
-		void onRewardedVideoReceivedRewardEvent(string s, string s1, float arg3)
+		void onRewardedVideoReceivedRewardEvent(string adUnitId, string label, float amount)
 		{
-			Debug.Log("onRewardedVideoReceivedRewardEvent: " + s + " -> " + s1 + " -> " + arg3);
+			Debug.Log("onRewardedVideoReceivedRewardEvent: " + adUnitId + " -> " + label + " -> " + amount);
 			videoRewarded = Guid.NewGuid().ToString();
 			rewardedReady = false;
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Reward, true);

@@ -162,13 +162,13 @@ namespace AlreNor.Services.ExternalServices.IAP
 
         }
 
-        void IStoreListener.OnPurchaseFailed(Product i, PurchaseFailureReason p)
+        void IStoreListener.OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
         {
-            EventListenerCenter.Default.SetValueAndForceNotify(ProductPurchaseFailNotification, i);
+            EventListenerCenter.Default.SetValueAndForceNotify(ProductPurchaseFailNotification, product);
 
             if (completePrm != null)
             {
-                completePrm.Reject(new Exception(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}", i.definition.storeSpecificId, p)));
+                completePrm.Reject(new Exception(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}", product.definition.storeSpecificId, failureReason)));
             }
         }
         #endregion
