@@ -27,7 +27,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
             //Tenjin
             TenjinInstance = Tenjin.getInstance(API_KEY);
             // These are the device and ad-tracking fields this app allows Tenjin to collect.
-            List<String> eventNames = new List<String> {
+            List<String> optInParams = new List<String> {
                 "ip_address",
                 "advertising_id",
                 "developer_device_id",
@@ -42,7 +42,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
                 "connection_type",
                 "timezone",
             };
-            TenjinInstance.OptInParams(eventNames);
+            TenjinInstance.OptInParams(optInParams);
 
             TenjinInstance.Connect();
         }
