@@ -7,10 +7,10 @@ namespace AlreNor.Services.GameTools.PatternSpawner
     public abstract class PatternController : MonoBehaviour
     {
         [EnumFlag]
-        public HeightPosition entryPositions = (HeightPosition)HeightPosition.All;
+        public HeightPosition entryPositions = HeightPosition.All;
         [EnumFlag]
 
-        public HeightPosition exitPositions = (HeightPosition)HeightPosition.All;
+        public HeightPosition exitPositions = HeightPosition.All;
 
 
         [HideInInspector]
