@@ -35,9 +35,9 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
             }
 
             var lastExitPosition =
-                (last == null) ? (HeightPosition) 7 : last.exitPositions;
+                (last == null) ? HeightPosition.All : last.exitPositions;
 
-            var newEntryPosition = (HeightPosition) 0;
+            var newEntryPosition = HeightPosition.None;
 
             var indexes = new List<int>();
             for (int i = 0; i < difficultyLevel.nbPatterns; i++) {
@@ -55,7 +55,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
                 parameters.Add(PatternSpawnerManager.INDEX_KEY, index);
 
                 var test = difficultyLevel.GetSpecificPattern(index);
-                newEntryPosition = (test == null) ? (HeightPosition) 0 : test.entryPositions;
+                newEntryPosition = (test == null) ? HeightPosition.None : test.entryPositions;
                 j++;
             } while (!newEntryPosition.matches(lastExitPosition) && j < indexes.Count);
 
