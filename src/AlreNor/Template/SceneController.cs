@@ -29,8 +29,7 @@ namespace AlreNor.Template
         public override void InitScene()
         {
             Destroy(SceneCamera.gameObject);
-            var cam = Camera.main;
-            loaderPlayer.targetCamera = cam;
+            loaderPlayer.targetCamera = Camera.main;
             hubPageContoller.enabled = true;
             Open();
         }
