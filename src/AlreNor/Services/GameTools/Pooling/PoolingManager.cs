@@ -157,9 +157,9 @@ namespace AlreNor.Services.GameTools.Pooling {
             // Initialize the type queue in the collection if null
             Queue<PoolObject> queue = null;
 
-            string e = Object.GetType() + key;
+            string queueKey = Object.GetType() + key;
 
-            if (!forceNew && _queues.TryGetValue(e, out queue) && queue.Count > 0) {
+            if (!forceNew && _queues.TryGetValue(queueKey, out queue) && queue.Count > 0) {
                 T obj = null;
                 // Lock the queue so other threads can't access it until the lock is freed
                 lock (queue) {
@@ -203,13 +203,13 @@ namespace AlreNor.Services.GameTools.Pooling {
             if(Object == null) return;
             
             // Combine the object type and key to retrieve the object queue
-            string e = ("" + Object.GetType()) + Object.TypeKey;
+            string queueKey = ("" + Object.GetType()) + Object.TypeKey;
 
             Queue<PoolObject> pool = null;
 
-            if (!_queues.TryGetValue(e, out pool)) {
+            if (!_queues.TryGetValue(queueKey, out pool)) {
                 pool = new Queue<PoolObject>();
-                _queues.Add(e, pool);
+                _queues.Add(queueKey, pool);
             }
 
             Object.BeforeDespawn();
