@@ -38,8 +38,8 @@ namespace AlreNor.Tools.Facebook
                     return;
                 }
                 // Parse the result and give it back
-                JSONObject javaScript = JSONNode.Parse(result.RawResult).AsObject;
-                resultPromise.Resolve(javaScript);
+                JSONObject json = JSONNode.Parse(result.RawResult).AsObject;
+                resultPromise.Resolve(json);
                 return;
             };
         }
