@@ -28,7 +28,7 @@ public class BalancingPlayerManager : MonoBehaviour {
 
     void OnEnable()
     {
-        balancing = (GameObject)Instantiate(balancingPrefab, hookPos, Quaternion.identity);
+        balancing = Instantiate(balancingPrefab, hookPos, Quaternion.identity);
     }
 
     void OnDisable()

@@ -25,7 +25,7 @@ public class ColorChanger : MonoBehaviour
 
     private void Awake()
     {
-        selectedSkin = (int)DataCache.GetValue(selectedStringKey, 0);
+        selectedSkin = DataCache.GetValue(selectedStringKey, 0);
         SetLevelColor(selectedSkin);
     }
 

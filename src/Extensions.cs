@@ -441,7 +441,7 @@ public static class Extensions
         float timer = 0;
         while (timer < duration)
         {
-            float progress = (float)timer / (float)duration;
+            float progress = timer / duration;
             progress = progress.Interpolate(easing);
             start = (int)(initialValue + (progress * (diff)));
             stepAction(start);
@@ -474,7 +474,7 @@ public static class Extensions
         float timer = 0;
         while (timer < duration)
         {
-            float progress = (float)timer / (float)duration;
+            float progress = timer / duration;
             progress = progress.Interpolate(easing);
             start = initialValue + (progress * (diff));
             stepAction(start);
