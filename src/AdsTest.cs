@@ -56,8 +56,6 @@ public class AdsTest : MonoBehaviour
     
     public void DisplayBanner()
     {
-        var current = true;
-
         if (sw)
         {
             AdsCenter.Instance.DisplayBanner();
@@ -67,7 +65,7 @@ public class AdsTest : MonoBehaviour
             AdsCenter.Instance.HideBanner();
         }
 
-        sw ^= current;
+        sw ^= true;
     }
     
     

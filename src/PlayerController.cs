@@ -165,8 +165,7 @@ public class PlayerController : MonoBehaviour
                 Extensions.CountTo(0f, this.initialScale, this.growthDuration, (val) => {
                     this._t.SetScale(val);
                 }, null, EasingFunctions.ElasticEaseOut);
-                TrailRenderer newTrailRd = Instantiate(this._trailRd, this._t.position, Quaternion.identity, this._t);
-                this._trailRd = newTrailRd;
+                this._trailRd = Instantiate(this._trailRd, this._t.position, Quaternion.identity, this._t);
                 this.canRespawn = true;
                 this.animationController.SetState(PlayerState.Fall, true);
             }).Run();

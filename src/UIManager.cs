@@ -102,9 +102,8 @@ public class UIManager : MonoBehaviour
 				var slist = new List<Skin>();
 				foreach (var reward in rewards)
 				{
-					var product = reward;
 					reward.AddQuantity(1, false).ThenInMainThread(delegate (int i) {
-						GameManager.Instance.analyticsManager.SendUnlock (product);
+						GameManager.Instance.analyticsManager.SendUnlock (reward);
 						GameManager.Instance.shopManager.UpdateShopUI ();
 					});
 					slist.Add(GameManager.Instance.shopManager.GetSkinWithId(reward.ProductId));
