@@ -31,8 +31,8 @@ public class AnalyticsManager : MonoBehaviour
         var patterns = GameManager.Instance.levelManager.patternManager.SpawnedPatterns;
         // Uses the second spawned pattern when there is more than one, and the first when there is
         // exactly one. The list must not be empty.
-        var patternList = patterns.Count == 1 ? patterns[0] : patterns[1];
-        var patternName = patternList.gameObject.name;
+        var pattern = patterns.Count == 1 ? patterns[0] : patterns[1];
+        var patternName = pattern.gameObject.name;
 
         var levelNb = GameManager.Instance.levelManager.currentLevel;
         // The progress bar fill of 0..1 becomes a whole percent, so 0.456 becomes 45.
