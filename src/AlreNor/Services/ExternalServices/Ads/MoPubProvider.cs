@@ -273,9 +273,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Interstitial_Loaded, true);
 		}
 
-		void onInterstitialFailedEvent(string errorMsg, string s)
+		void onInterstitialFailedEvent(string adUnitId, string error)
 		{
-			Debug.Log("onInterstitialFailedEvent: " + errorMsg);
+			Debug.Log("onInterstitialFailedEvent: " + adUnitId);
 			isInterstitialReady = false;
 			loadingInterstitial = false;
 			AnalyticsCenter.InterstitialAdsRequestFailed(null, AnalyticsCenter.PROVIDERS.UNITY | AnalyticsCenter.PROVIDERS.FACEBOOK | AnalyticsCenter.PROVIDERS.WEB_GL | AnalyticsCenter.PROVIDERS.ANSWERS | AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
@@ -348,9 +348,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 			Debug.Log($"onAdLoadedEvent. height: {height}");
 		}
 
-		void onAdFailedEvent(string errorMsg, string s)
+		void onAdFailedEvent(string adUnitId, string error)
 		{
-			Debug.Log("onAdFailedEvent: " + errorMsg);
+			Debug.Log("onAdFailedEvent: " + adUnitId);
 		}
 
 		void onAdClickedEvent(string adUnitId)
@@ -381,9 +381,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Loaded, true);
 		}
 
-		void onRewardedVideoFailedEvent(string errorMsg, string s)
+		void onRewardedVideoFailedEvent(string adUnitId, string error)
 		{
-			Debug.Log("onRewardedVideoFailedEvent: " + errorMsg);
+			Debug.Log("onRewardedVideoFailedEvent: " + adUnitId);
 			_loadingRewardedPromise.Resolve(false);
 			_loadingRewardedPromise = null;
 			loadingRewarded = false;
@@ -416,11 +416,11 @@ namespace AlreNor.Services.ExternalServices.Ads
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Clicked, true);
 		}
 
-		void onRewardedVideoFailedToPlayEvent(string errorMsg, string s)
+		void onRewardedVideoFailedToPlayEvent(string adUnitId, string error)
 		{
-			Debug.Log("onRewardedVideoFailedToPlayEvent: " + errorMsg);
+			Debug.Log("onRewardedVideoFailedToPlayEvent: " + adUnitId);
 			rewardedReady = false;
-			AnalyticsCenter.SendEvent($"fail rewarded:{errorMsg}", null, AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
+			AnalyticsCenter.SendEvent($"fail rewarded:{adUnitId}", null, AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Error, true);
 			rewardedPromise.Resolve(null);
 
